@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace DeviceConfigTool
+{
+    /// <summary>
+    /// 程序入口
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
