@@ -8,16 +8,6 @@ using System.Xml.Linq;
 
 namespace DeviceConfigTool.CommonUtilityTool
 {
-    /// <summary>
-    /// 业务指令执行结果
-    /// </summary>
-    public struct CommandResult
-    {
-        public int RetCode;      // 返回码：0=成功
-        public string RetMsg;    // 返回信息
-        public string RawXml;    // 原始返回XML
-    }
-
     public class CameraTcpClient
     {
         private const int XML_HEADER = 999424;

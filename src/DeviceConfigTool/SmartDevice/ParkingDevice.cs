@@ -5,7 +5,6 @@ using System.Drawing;
 
 using Seltedex.SmartDevice;
 using Seltedex.DeviceSDK;
-using Seltedex.ExternDevice;
 
 using DeviceConfigTool.CommonUtilityTool;
 using System.IO;

@@ -1,5 +1,4 @@
 using DBAccess;
-using DBAccess.Properties;
 using Seltedex.DeviceSDK;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Threading;
 using System.Runtime.InteropServices;
 using System.Xml;
 using System.Net.Sockets;
-using Seltedex.Declarations;
 using System.Net.NetworkInformation;
 using System.Drawing;
 using System.Windows;
@@ -25,7 +23,7 @@ namespace Seltedex.SmartDevice
     /// background loops (command queue, data processing, result saving) whose per-device work
     /// subclasses supply by overriding the virtual hooks.
     /// </summary>
-    public abstract class SeltedexDevice : Seltedex.NotifyPropertyChanged, IDisposable
+    public abstract class SeltedexDevice : Seltedex.SmartDevice.NotifyPropertyChanged, IDisposable
     {
         /// <summary>
         /// Raised on a thread-pool thread, never on the worker thread, so handlers that touch UI
@@ -2087,7 +2085,7 @@ namespace Seltedex.SmartDevice
                 {
                     isEncryptEnable = value;
 
-                    NotifyPropertyChang("isEncryptEnable");
+                    NotifyPropertyChang("IsEncryptEnable");
                 }
             }
         }

@@ -1,4 +1,3 @@
-using DeviceConfigTool.Common.Tools;
 using DeviceConfigTool.UI.Dialogs;
 using DeviceConfigTool.UI.UIControl;
 using Seltedex.SmartDevice;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using DeviceConfigTool.UI.Dialogs;
-using DeviceConfigTool.LanguageTool;
 
 namespace DeviceConfigTool.UI.Pages
 {

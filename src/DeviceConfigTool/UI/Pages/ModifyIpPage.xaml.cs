@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Sockets;
 using DeviceConfigTool.CommonUtilityTool;
 using DeviceConfigTool.UI.Dialogs;
-using DeviceConfigTool.LanguageTool;
 
 namespace DeviceConfigTool.UI.Pages
 {

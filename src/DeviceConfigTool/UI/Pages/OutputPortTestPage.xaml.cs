@@ -1,4 +1,3 @@
-using DeviceConfigTool.Language;
 using DeviceConfigTool.SmartDevice;
 using DeviceConfigTool.UI.Dialogs;
 using System;

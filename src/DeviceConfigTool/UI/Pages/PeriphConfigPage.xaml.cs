@@ -1,5 +1,3 @@
-using DeviceConfigTool.Language;
-using DeviceConfigTool.UI.Panel;
 using System.Windows;
 using System.Windows.Controls;
 

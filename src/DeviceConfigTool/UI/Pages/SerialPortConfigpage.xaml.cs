@@ -5,10 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using DeviceConfigTool.Properties;
-using Seltedex.UsefulProgramme;
 using Seltedex.SmartDevice;
-using WelvaVoCommonWindow;
-using DeviceConfigTool.DataModel;
 
 namespace DeviceConfigTool.UI.Pages
 {

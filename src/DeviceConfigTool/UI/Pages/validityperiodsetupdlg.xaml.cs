@@ -6,8 +6,6 @@ using System.Net.Sockets;
 
 using Seltedex.SmartDevice;
 
-using DevicePointData = Seltedex.SmartDevice.DevicePointData;
-using DataType = Seltedex.SmartDevice.DataType;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Data.SQLite;
