@@ -2615,7 +2615,7 @@ namespace Seltedex.SmartDevice
                 // swallowed.
                 using (DeviceResultDB ResultDB = new DeviceResultDB(this.SavePathValue, "", false, false))
                 {
-                    ResultDB.QueryPlateResult(plateNo, recorderType, roadNo, peccancy, cardType, mark, from, end);
+                    return ResultDB.QueryPlateResult(plateNo, recorderType, roadNo, peccancy, cardType, mark, from, end);
                 }
             }
             catch (Exception)
