@@ -120,7 +120,7 @@ namespace DeviceConfigTool.CommonUtilityTool
                     uri: _url,
                     subProtocol: _subProtocol,
                     cookies: null,
-                    httpHeaders: null,
+                    customHeaderItems: null,
                     userAgent: "",
                     origin: "",
                     version: WebSocket4Net.WebSocketVersion.None);
