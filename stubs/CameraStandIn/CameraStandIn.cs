@@ -21,7 +21,8 @@ namespace Stubs
         {
             "SetLedAdConfig", "SetDisplayVolume", "SetDisplayMode", "SetLedLight", "SetColorMode", "EnableTTS",
             "SetLedDisplayOrientatio", "GuideSetLedType", "GuideSet485Channel", "SetH264OverlayEnablePlateInfo",
-            "AduioTest", "SetValidPeriodCfg", "SetNameList",
+            "AduioTest", "SetValidPeriodCfg", "SetNameList", "SetTriggerOut1", "SetTriggerOut2", "LedSyncTimeOnce",
+            "LedTestDisPlayTextAndSound", "SetFleetMode",
         };
 
         // GETTER：由 "Get"+X 配对的 "Set"+X 所存的值（未设过为 null）及其设定时刻，得出 RetMsg；
@@ -36,6 +37,7 @@ namespace Stubs
             ["GetEncrpytInfo"] = (v, t) => v ?? "未加密",
             ["GetDevConnStatus"] = (v, t) => v ?? "online",
             ["OptResetMode"] = (v, t) => v ?? "0",
+            ["GetFleetMode"] = (v, t) => v ?? "0",
         };
 
         // SetValidPeriodCfg 收 {"enabled","days","password"}，GetValidPeriodCfg 的读者要 enabled、total_seconds、remaining_seconds

@@ -168,6 +168,9 @@ namespace DeviceConfigTool.CommonUtilityTool
                     _client.MessageReceived -= Client_MessageReceived;
                     _client.DataReceived -= Client_DataReceived;
 
+                    // A link still connecting is let finish first: disposed mid-connect, the
+                    // client's own handshake would run on a released socket.
+                    System.Threading.SpinWait.SpinUntil(() => _client.State != WebSocket4Net.WebSocketState.Connecting, 3000);
                     // An open link is closed without a separate Dispose here, unlike CleanupClient
                     // and Dispose.
                     if (_client.State == WebSocket4Net.WebSocketState.Open)

@@ -184,12 +184,12 @@ namespace DeviceConfigTool.SmartDevice
 
             //检查保存位置的磁盘剩余空间
             long FreeBytesAvailable = 0, TotalNumberOfBytes = 0, TotalNumberOfFreeBytes = 0;
-            // Free space is measured on the drive root taken from the path's drive letter; for
-            // example "D:\\Result" is checked as "D:\\". A path without ':' leaves the free space
+            // Free space is measured on the drive root taken from the path; for
+            // example "D:\\Result" is checked as "D:\\". A path without a root leaves the free space
             // at 0, which counts as full below.
-            if (!string.IsNullOrEmpty(ResultSavePath) && ResultSavePath.IndexOf(":") != -1)
+            if (!string.IsNullOrEmpty(ResultSavePath) && Path.IsPathRooted(ResultSavePath))
             {
-                string DirString = ResultSavePath.Substring(0, ResultSavePath.IndexOf(":")) + ":\\";
+                string DirString = Path.GetPathRoot(ResultSavePath);
                 if (!Directory.Exists(DirString))
                 {
                     FreeBytesAvailable = 0;

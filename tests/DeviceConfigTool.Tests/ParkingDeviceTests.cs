@@ -1,0 +1,234 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using DBAccess;
+using DeviceConfigTool.SmartDevice;
+using Seltedex.DeviceSDK;
+using Seltedex.SmartDevice;
+using Stubs;
+using Xunit;
+
+namespace DeviceConfigTool.Tests
+{
+    /// <summary>
+    /// 相机替身（TCP 9910、WebSocket 9904）：端口固定，用到它的测试类放在同一个集合里依次运行
+    /// </summary>
+    public class StandInFixture : IDisposable
+    {
+        public const string Plate = "蓝京A12345";
+        public readonly byte[] Picture = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4, 0xFF, 0xD9 };
+        public readonly CameraStandIn Camera;
+
+        public StandInFixture()
+        {
+            // 程序启动时的同一步：GB2312 需要注册编码
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            string picture = Path.Combine(Path.GetTempPath(), "StandInPicture_" + Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllBytes(picture, Picture);
+            Camera = CameraStandIn.Start(new[] { Plate }, picture);
+        }
+
+        public void Dispose()
+        {
+            Camera.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Stand-ins")]
+    public class StandInCollection : ICollectionFixture<StandInFixture>
+    {
+    }
+
+    [Collection("Stand-ins")]
+    public class ParkingDeviceTests
+    {
+        private readonly StandInFixture m_Fixture;
+
+        public ParkingDeviceTests(StandInFixture fixture)
+        {
+            m_Fixture = fixture;
+        }
+
+        /// <summary>
+        /// 如 DeviceManage 添加设备：新建、设存储目录、连接、登录、读参数
+        /// </summary>
+        private static ParkingDevice AddDevice()
+        {
+            ParkingDevice device = new ParkingDevice("127.0.0.1");
+            device.SavePath = Path.Combine(Path.GetTempPath(), "ParkingDeviceTests_" + Guid.NewGuid().ToString("N"));
+            Assert.True(device.ConnectDevice().Success);
+            Assert.True(device.Login("admin", "admin").Success);
+            Assert.True(device.InitDeviceInfo(false).Success);
+            return device;
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            DateTime until = DateTime.Now.AddSeconds(20);
+            while (!condition())
+            {
+                if (DateTime.Now > until)
+                {
+                    return false;
+                }
+                Thread.Sleep(100);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 经命令队列执行，等 NotifyCMDExcuted 报告结果
+        /// </summary>
+        private static bool Execute(ParkingDevice device, DeviceCommand cmd)
+        {
+            bool? result = null;
+            SeltedexDevice.NotifyCMDExcute handler = (sender, done, isSuccess) =>
+            {
+                if (done == cmd)
+                {
+                    result = isSuccess;
+                }
+            };
+            device.NotifyCMDExcuted += handler;
+            try
+            {
+                Assert.True(device.SendCommand(cmd).Success);
+                Assert.True(WaitFor(() => result != null));
+                return result.Value;
+            }
+            finally
+            {
+                device.NotifyCMDExcuted -= handler;
+            }
+        }
+
+        [Fact]
+        public void Connected_device_reaches_status_connected_with_its_parameters_read()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                Assert.True(WaitFor(() => device.Status == DeviceStatus.连接));
+                Assert.True(device.Connected);
+                ParameterKey ip = device.Keys.Single(r => r.Path == "System//TcpipCfg//CommIPAddr");
+                Assert.Equal("127.0.0.1", ip.Value);
+                Assert.Contains(device.Keys, r => r.Path == "HvDsp//FilterRule//Leach");
+                Assert.DoesNotContain(device.Keys, r => r.IsChanged);
+            }
+        }
+
+        [Fact]
+        public void Changed_key_saved_with_SaveParameterEx_is_read_back_from_the_device()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                ParameterKey key = device.Keys.Single(r => r.Path == "HvDsp//Identify//StreetName");
+                key.Value = "东门入口";
+                Assert.True(key.IsChanged);
+
+                DeviceCommand save = new DeviceCommand() { CommandKey = SeltedexDevice.CMD_SAVEPARAMETER, Parameters = 0 };
+                Assert.True(Execute(device, save));
+                Assert.False(key.IsChanged);
+
+                // 本地改乱后从设备重读：读回的是保存到设备的值
+                key.Value = "未保存";
+                Assert.True(device.InitDeviceInfo(true).Success);
+                Assert.Equal("东门入口", key.Value);
+                Assert.False(key.IsChanged);
+            }
+        }
+
+        [Fact]
+        public void Single_key_command_is_applied_and_reported_by_NotifyCMDExcuted()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                ParameterKey key = device.Keys.Single(r => r.Path == "CamApp//AGCScene");
+                key.Value = "3";
+
+                Assert.True(Execute(device, new DeviceCommand() { CommandKey = SeltedexDevice.CMD_AGCSCENE, Parameters = key }));
+                Assert.False(key.IsChanged);
+                int scene = -1;
+                Assert.True(ISDKDevice.GetAEScene(device.DeviceHandle, ref scene));
+                Assert.Equal(3, scene);
+            }
+        }
+
+        [Fact]
+        public void Restart_and_restore_default_start_the_reboot_wait_and_restore_brings_back_the_defaults()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                ResultInfo restart = device.RestartDevice(2);
+                Assert.True(restart.Success, restart.Message);
+                Assert.Equal("复位设备", device.RebootWaitReason);
+                Assert.Equal(DeviceStatus.重连, device.Status);
+
+                ParameterKey scene = device.Keys.Single(r => r.Path == "CamApp//AGCScene");
+                Assert.Equal("0", scene.Value);
+                scene.Value = "3";
+                Assert.True(Execute(device, new DeviceCommand() { CommandKey = SeltedexDevice.CMD_AGCSCENE, Parameters = scene }));
+
+                ResultInfo restore = device.RestoreToDefault();
+                Assert.True(restore.Success, restore.Message);
+                Assert.Equal("恢复默认参数", device.RebootWaitReason);
+                Assert.Equal(DeviceStatus.重连, device.Status);
+                Assert.True(device.InitDeviceInfo(true).Success);
+                Assert.Equal("0", scene.Value);
+            }
+        }
+
+        [Fact]
+        public void Result_pushed_by_the_camera_lands_as_files_and_as_a_row_under_ResultSavePath()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                DeviceManageDataSet.PlateResultRow row = null;
+                Assert.True(WaitFor(() =>
+                {
+                    if (!File.Exists(Path.Combine(device.ResultSavePath, "DeviceResult.db")))
+                    {
+                        return false;
+                    }
+                    using (DeviceResultDB db = new DeviceResultDB(device.ResultSavePath))
+                    {
+                        row = db.QueryPlateResult("", "", "", "", "", "", null, null).FirstOrDefault();
+                    }
+                    return row != null;
+                }));
+                Assert.Equal(StandInFixture.Plate, row.PlateName);
+                Assert.Equal(m_Fixture.Picture, File.ReadAllBytes(row.BestSnapshot));
+                Assert.StartsWith(device.ResultSavePath, row.BestSnapshot);
+                string plateNo = device.isOverseas ? StandInFixture.Plate : StandInFixture.Plate.Substring(1);
+                Assert.Contains(Directory.GetFiles(device.ResultSavePath, "*.txt", SearchOption.AllDirectories),
+                    file => File.ReadAllText(file).Trim() == plateNo);
+            }
+        }
+
+        [Fact]
+        public void Valid_period_set_over_TCP_comes_back_from_its_getter()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                Assert.True(device.SetValidPeriodConfig("{\"enabled\":true,\"days\":30,\"password\":\"123456\"}").Success);
+                string config = "";
+                Assert.True(device.GetValidPeriodConfig(ref config).Success);
+                Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(config);
+                Assert.True((bool)json["enabled"]);
+                Assert.Equal(30 * 86400, (long)json["total_seconds"]);
+            }
+        }
+
+        [Fact]
+        public void Command_on_a_device_not_connected_fails_with_not_connected()
+        {
+            using (ParkingDevice device = new ParkingDevice("127.0.0.1"))
+            {
+                ResultInfo result = device.SetValidPeriodConfig("{\"enabled\":false,\"days\":0}");
+                Assert.False(result.Success);
+                Assert.Equal("未连接设备", result.Message);
+            }
+        }
+    }
+}
