@@ -23,6 +23,9 @@ namespace DeviceConfigTool
         public MainWindow()
         {
             InitializeComponent();
+            DeviceStatusBar.Content = new DeviceStatusPage();
+            ResultFrame.Content = new Pages.ResultPage();
+            DevFrame.Content = new IdentificationSettingsPage();
             var ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             _VersionString = string.Format("V{0}.{1}.{2}.{3}", ver.Major, ver.Minor, ver.Build, ver.Revision);
         }
@@ -657,7 +660,7 @@ namespace DeviceConfigTool
                 if (m_Locale != null)
                 {
                     // Chinese maps to locale "0", every other language to "2".
-                    if (type == LanguageType.zh)
+                    if (type == LanguageType.CN)
                     {
                         if (m_Locale.Value != "0")
                         {

@@ -30,5 +30,15 @@ namespace DeviceConfigTool.Dialogs
                 ChangeLanguage(language);
             }
         }
+
+        private void BtAddIPManually_Click(object sender, RoutedEventArgs e)
+        {
+            new UI.Pages.AddIPManuallyDlg { Owner = this }.ShowDialog();
+        }
+
+        private void BtBatchDevice_Click(object sender, RoutedEventArgs e)
+        {
+            new UI.Pages.BatchDevicePage { Owner = this }.ShowDialog();
+        }
     }
 }

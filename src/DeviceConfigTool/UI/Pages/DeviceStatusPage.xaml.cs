@@ -360,9 +360,9 @@ namespace DeviceConfigTool.UI.Pages
 
                     // 使用已有的消息窗口类
                     MessageDlg.Show(
-                        message: "序列号已复制",
-                        isWarning: false,
-                        dialogType: MessageDlg.DialogType.Info,
+                        msgKey: "序列号已复制",
+                        isRawString: false,
+                        type: MessageDlg.DialogType.Info,
                         showCancel: false
                     );
                 }

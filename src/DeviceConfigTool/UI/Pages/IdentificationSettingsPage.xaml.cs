@@ -1,6 +1,7 @@
 using Seltedex.SmartDevice;
 using System.Windows;
 using System.Windows.Controls;
+using CMDKey = System.String;
 
 namespace DeviceConfigTool.UI.Pages
 {

@@ -55,6 +55,24 @@ namespace DeviceConfigTool.UI.UIControl
             set => StartHandle.Fill = EndHandle.Fill = value;
         }
 
+        /// <summary>
+        /// 起点控制柄颜色
+        /// </summary>
+        public Brush StartColor
+        {
+            get => StartHandle.Fill;
+            set => StartHandle.Fill = value;
+        }
+
+        /// <summary>
+        /// 终点控制柄颜色
+        /// </summary>
+        public Brush EndColor
+        {
+            get => EndHandle.Fill;
+            set => EndHandle.Fill = value;
+        }
+
         public string StartNumber
         {
             get => TxtStart.Text;

@@ -122,7 +122,7 @@ namespace DeviceConfigTool.UI.ViewModel
                     dev.CmdResMsg = mssg;
                 }), DispatcherPriority.Normal, cmd);
             }
-            else if (cmd.CommandKey == "UploadIniFile" || cmd.CommandKey == "DownloadIniFile" || cmd.CommandKey == "Restore2Default" || cmd.CommandKey == "Restore2Facotry" || cmd.CommandKey == "RestartDevice"||cmd.CommandKey == "SaveParameterEx")
+            else if (cmd.CommandKey == "UploadIniFile" || cmd.CommandKey == "DownloadIniFile" || cmd.CommandKey == "Restore2Default" || cmd.CommandKey == "Restore2Facotry" || cmd.CommandKey == "RestartDevice"||cmd.CommandKey == "SaveParameterEx" || cmd.CommandKey == "SetTime")
             {
                 Application.Current.Dispatcher.BeginInvoke(new ParameterizedThreadStart((res) =>
                 {
@@ -907,13 +907,13 @@ namespace DeviceConfigTool.UI.ViewModel
                 if (!string.IsNullOrEmpty(mac) && !string.IsNullOrEmpty(ipStr))
                 {
                     DeviceCommand Restore2Default = new DeviceCommand();
-                    Restore2Default.CommandKey = "Restore2Default";
+                    Restore2Default.CommandKey = SeltedexDevice.CMD_SETTIME;
                     Restore2Default.Parameters = new List<string> { mac, ipStr }.ToArray();
-                    Restore2Default.SuccessMessage = App.GetResourceText("恢复默认参数下发完成");
-                    Restore2Default.FailMessage = App.GetResourceText("设备恢复默认参数失败");
+                    Restore2Default.SuccessMessage = App.GetResourceText("同步时间下发完成");
+                    Restore2Default.FailMessage = App.GetResourceText("同步时间失败");
                     m_Manager.ExcuteCommand(Restore2Default);
-                    dev.CmdResMsg = App.GetResourceText("开始恢复默认参数");
-                    Console.WriteLine("开始恢复默认参数:" + ipStr);
+                    dev.CmdResMsg = App.GetResourceText("开始同步时间");
+                    Console.WriteLine("开始同步时间:" + ipStr);
                 }
             }
         }

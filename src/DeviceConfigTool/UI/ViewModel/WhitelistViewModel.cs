@@ -54,4 +54,31 @@ namespace DeviceConfigTool.UI.ViewModel
         public int TotalCnt { get; set; }
         public int WhiteListCnt { get; set; }
     }
+
+    // --- 白名单表格的一行 ---
+    public class WhitelistEntry
+    {
+        public int Index { get; set; }
+        public string Plate { get; set; }
+        public string EndTime { get; set; }
+        public string CarType { get; set; }
+    }
+
+    // --- 控制模式 ---
+    public class ControlModeItem
+    {
+        public string TypeName { get; set; }
+        public int Mode { get; set; }
+    }
+
+    // --- 临牌显示行 ---
+    public class DisplayRowModel
+    {
+        public string RowName { get; set; }
+        public bool ShowTime { get; set; }
+        public bool ShowType { get; set; }
+        public bool ShowPlate { get; set; }
+        public bool ShowDays { get; set; }
+        public bool ShowCustom { get; set; }
+    }
 }

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using RelayCommand = DeviceConfigTool.UI.Dialogs.DlgPage.IdleItem.RelayCommand;
 
 namespace DeviceConfigTool.UI.ViewModels
 {

@@ -116,6 +116,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
                 _execute = execute ?? throw new ArgumentNullException(nameof(execute));
                 _canExecute = canExecute;
             }
+            public RelayCommand(Action execute) : this(param => execute()) { }
             public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
             public void Execute(object parameter) => _execute(parameter);
             /// <summary>
