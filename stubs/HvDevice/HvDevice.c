@@ -26,7 +26,6 @@ typedef int32_t HRESULT;
 /* The values of ISDKDevice's constants that this stand-in reports. */
 #define CONN_TYPE_IMAGE 0xFFFF0001u
 #define CONN_TYPE_VIDEO 0xFFFF0002u
-#define CONN_TYPE_RECORD 0xFFFF0003u
 #define CONN_STATUS_NORMAL 0xFFFF0401u
 #define CONN_STATUS_DISCONN 0xFFFF0402u
 #define H264_FLAG_VAIL 0xFFFF0801u
@@ -110,7 +109,7 @@ typedef struct {
     int32_t time[7];
     CHvPoint mjpegRect[2];
     char *xml, *whiteList, *blackList;
-    Stream mjpeg, h264, result;
+    Stream mjpeg, h264;
 } Device;
 
 /* ------------------------------------------------------------------ the parameter document */
@@ -761,18 +760,6 @@ HRESULT HVAPI_StartRecvH264Video(void *hHandle, void *pFunc, void *pUserData, in
     return startStream(&DEV->h264, pFunc, pUserData, H264_FLAG_VAIL, VIDEO_TYPE_H264_NORMAL_I, 1);
 }
 
-/* The stand-in holds no plates: the result stream keeps its callback but sends nothing. */
-HRESULT HVAPI_StartRecvResult(void *hHandle, void *pFunc, void *pUserData, int32_t iVideoID, uint64_t dw64BeginTimeMS,
-                              uint64_t dw64EndTimeMS, uint32_t dwStartIndex, uint32_t dwRecvFlag)
-{
-    (void)iVideoID;
-    (void)dw64BeginTimeMS;
-    (void)dw64EndTimeMS;
-    (void)dwStartIndex;
-    NEED_HANDLE;
-    return startStream(&DEV->result, pFunc, pUserData, dwRecvFlag, 0, 0);
-}
-
 HRESULT HVAPI_StopRecvMJPEG(void *hHandle)
 {
     NEED_HANDLE;
@@ -785,18 +772,11 @@ HRESULT HVAPI_StopRecvH264Video(void *hHandle)
     return stopStream(&DEV->h264);
 }
 
-HRESULT HVAPI_StopRecvResult(void *hHandle)
-{
-    NEED_HANDLE;
-    return stopStream(&DEV->result);
-}
-
 HRESULT HVAPI_GetConnStatusEx(void *hHandle, uint32_t nStreamType, uint32_t *pdwConnStatus)
 {
     NEED_HANDLE;
     Stream *s = nStreamType == CONN_TYPE_VIDEO ? &DEV->h264
-              : nStreamType == CONN_TYPE_IMAGE ? &DEV->mjpeg
-              : nStreamType == CONN_TYPE_RECORD ? &DEV->result : NULL;
+              : nStreamType == CONN_TYPE_IMAGE ? &DEV->mjpeg : NULL;
     if (s == NULL)
         return E_FAIL;
     *pdwConnStatus = s->running ? CONN_STATUS_NORMAL : CONN_STATUS_DISCONN;
@@ -808,7 +788,6 @@ HRESULT HVAPI_CloseEx(void *hHandle)
     NEED_HANDLE;
     stopStream(&DEV->mjpeg);
     stopStream(&DEV->h264);
-    stopStream(&DEV->result);
     free(DEV->xml);
     free(DEV->whiteList);
     free(DEV->blackList);

@@ -1,9 +1,3 @@
-using System;
-using System.ComponentModel;
-using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
-using Newtonsoft.Json.Linq;
 using Seltedex.SmartDevice;
 
 namespace DeviceConfigTool.UI.Dialogs.DlgPage
@@ -11,153 +5,24 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
     /// <summary>
     /// 第三方MQTT推送参数
     /// </summary>
-    public partial class ThirdPartyMQTTPage : Page, INotifyPropertyChanged
+    public partial class ThirdPartyMQTTPage : CustomPlatformPage
     {
-        public event PropertyChangedEventHandler PropertyChanged;
+        public ParameterKey MqttEnable => Key("ExternalMqtt//Enable");
 
-        private SeltedexDevice _device;
-        private string m_strCustomName;
-        private bool _isInitializing = false;
-
-        public ParameterKey MqttEnable => _device?.Keys.FirstOrDefault(r => r.Path == "ExternalMqtt//Enable");
-
-        public ThirdPartyMQTTPage(string strCustomName = "")
+        public ThirdPartyMQTTPage(string strCustomName = "") : base(strCustomName)
         {
             InitializeComponent();
-            m_strCustomName = strCustomName;
         }
 
-        protected void NotifyPropertyChanged(string propertyName)
+        protected override void InitParameter(SeltedexDevice newDevice)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            base.InitParameter(newDevice);
+            ShowEnable(cbEnableMqtt, MqttEnable);
         }
 
-        private void Page_Loaded(object sender, RoutedEventArgs e)
+        private void cbEnableMqtt_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
-            var app = (App)Application.Current;
-            app.CurrentDeviceChanged += Application_NotifyCurrentDeviceChanged;
-            if (app.m_currentDevice != null)
-            {
-                app.m_currentDevice.NotifyCMDExcuted += CurrentDevice_NotifyCMDExcuted;
-                InitParameter(app.m_currentDevice);
-            }
-            this.DataContext = this;
-
-            // 指定了平台名称时，向设备获取该平台的预置参数
-            if (m_strCustomName.Length > 0 && app.m_currentDevice != null)
-            {
-                var cmd = new DeviceCommand()
-                {
-                    CommandKey = "GetCustomPlatformInfo",
-                    Parameters = m_strCustomName,
-                    SuccessMessage = App.GetResourceText("执行成功"),
-                    FailMessage = App.GetResourceText("执行失败")
-                };
-                app.m_currentDevice.SendCommand(new DeviceCommand[] { cmd });
-                m_strCustomName = "";
-            }
-        }
-
-        private void Page_Unloaded(object sender, RoutedEventArgs e)
-        {
-            var app = (App)Application.Current;
-            app.CurrentDeviceChanged -= Application_NotifyCurrentDeviceChanged;
-            if (app.m_currentDevice != null)
-            {
-                app.m_currentDevice.NotifyCMDExcuted -= CurrentDevice_NotifyCMDExcuted;
-                _device = null;
-            }
-            this.DataContext = null;
-        }
-
-        private void Application_NotifyCurrentDeviceChanged(SeltedexDevice oldDevice, SeltedexDevice newDevice)
-        {
-            if (oldDevice != null)
-            {
-                oldDevice.NotifyCMDExcuted -= CurrentDevice_NotifyCMDExcuted;
-                InitParameter(null);
-            }
-            if (newDevice != null)
-            {
-                newDevice.NotifyCMDExcuted += CurrentDevice_NotifyCMDExcuted;
-                InitParameter(newDevice);
-            }
-        }
-
-        private void CurrentDevice_NotifyCMDExcuted(object sender, DeviceCommand cmd, bool result)
-        {
-            var dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher == null || dispatcher.HasShutdownStarted || cmd == null) return;
-
-            dispatcher.BeginInvoke(new Action(() =>
-            {
-                if (Application.Current == null) return;
-                if (cmd.CommandKey == "GetCustomPlatformInfo" && cmd.IsSuccess)
-                {
-                    UpdateCustomPlatfrom((string)cmd.Parameters);
-                }
-            }));
-        }
-
-        /// <summary>
-        /// 应用平台预置参数：JSON 中 "A.B.C" 形式的名称对应路径 "A//B//C" 的参数
-        /// </summary>
-        private void UpdateCustomPlatfrom(string strJson)
-        {
-            if (string.IsNullOrEmpty(strJson)) return;
-
-            try
-            {
-                var jo = JObject.Parse(strJson);
-                foreach (var prop in jo.Properties())
-                {
-                    var key = _device?.Keys.FirstOrDefault(r => r.Path == prop.Name.Replace(".", "//"));
-                    if (key != null && prop.Value.Type != JTokenType.Null)
-                    {
-                        key.Value = prop.Value.ToString();
-                    }
-                }
-                InitParameter(_device);
-                SaveParametersToDevice();
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        private void SaveParametersToDevice()
-        {
-            var mainApp = (App)Application.Current;
-            if (mainApp?.m_currentDevice != null)
-            {
-                DeviceCommand cmd = new DeviceCommand()
-                {
-                    Parameters = 0, //0 全部参数保存
-                    CommandKey = "SaveParameterEx",
-                    SuccessMessage = "自动保存参数成功",
-                    isKeyParameter = false,
-                };
-                mainApp.m_currentDevice.SendCommand(new DeviceCommand[] { cmd });
-            }
-        }
-
-        private void InitParameter(SeltedexDevice newDevice)
-        {
-            // 由设备值设置勾选框时，不回写参数
-            _isInitializing = true;
-            _device = newDevice;
-            cbEnableMqtt.IsChecked = MqttEnable?.Value == "1";
-            NotifyPropertyChanged(string.Empty);
-            _isInitializing = false;
-        }
-
-        private void cbEnableMqtt_Checked(object sender, RoutedEventArgs e)
-        {
-            if (_isInitializing || MqttEnable == null)
-            {
-                return;
-            }
-            MqttEnable.Value = (cbEnableMqtt.IsChecked ?? false) ? "1" : "0";
+            ApplyEnable(cbEnableMqtt, MqttEnable);
         }
     }
 }
