@@ -646,34 +646,7 @@ namespace DeviceConfigTool.SmartDevice
         /// </summary>
         public ResultInfo GetLedAdConfig(ref string strConfig)
         {
-            if (m_DeviceHandle == IntPtr.Zero)
-            {
-                return new ResultInfo(false, "未连接设备");
-            }
-
-            try
-            {
-                ResultInfo ret = new ResultInfo();
-
-                //连接下位机并发送字符串命令
-                CameraTcpClient Camera = new CameraTcpClient(IP);
-                string cmd =
-                    "<?xml version=\"1.0\" encoding=\"GB2312\" standalone=\"yes\"?><HvCmd Ver=\"3.0\"> <CmdName Class=\"GETTER\" Type=\"STRING\" Value=\"\">GetLedAdConfig</CmdName></HvCmd>\n";
-
-                Console.WriteLine(IP + "正在发送命令: GetLedAdConfig...");
-                CommandResult result = Camera.ExecuteXmlCommand(cmd, isOverseas, 3000, 3000, 3000);
-
-                Console.WriteLine("收到响应: \n" + result.RawXml);
-
-                ret.Success = result.RetCode == 0;
-                ret.Message = result.RetCode == 0 ? "执行成功" : "执行失败";
-                strConfig = result.RetMsg;
-                return ret;
-            }
-            catch (Exception ex)
-            {
-                return new ResultInfo(false, string.Format("异常:{0}", ex.Message));
-            }
+            return ExecuteCommand("GETTER", "GetLedAdConfig", "STRING", "", ref strConfig);
         }
 
         /// <summary>
@@ -681,43 +654,28 @@ namespace DeviceConfigTool.SmartDevice
         /// </summary>
         public ResultInfo GetFleetMode(ref bool isFleetMode)
         {
-            if (m_DeviceHandle == IntPtr.Zero)
+            string retMsg = null;
+            ResultInfo ret = ExecuteCommand("GETTER", "GetFleetMode", "INT", "", ref retMsg);
+            if (ret.Success)
             {
-                return new ResultInfo(false, "未连接设备");
+                isFleetMode = retMsg == "1";
             }
-
-            try
-            {
-                ResultInfo ret = new ResultInfo();
-
-                //连接下位机并发送字符串命令
-                CameraTcpClient Camera = new CameraTcpClient(IP);
-                string cmd =
-                    "<?xml version=\"1.0\" encoding=\"GB2312\" standalone=\"yes\"?><HvCmd Ver=\"3.0\"> <CmdName Class=\"GETTER\" Type=\"INT\" Value=\"\">GetFleetMode</CmdName></HvCmd>\n";
-
-                Console.WriteLine(IP + "正在发送命令: GetFleetMode...");
-                CommandResult result = Camera.ExecuteXmlCommand(cmd, isOverseas, 3000, 3000, 3000);
-
-                Console.WriteLine("收到响应: \n" + result.RawXml);
-
-                ret.Success = result.RetCode == 0;
-                ret.Message = result.RetCode == 0 ? "执行成功" : "执行失败";
-                if (ret.Success)
-                {
-                    isFleetMode = result.RetMsg == "1";
-                }
-                return ret;
-            }
-            catch (Exception ex)
-            {
-                return new ResultInfo(false, string.Format("异常:{0}", ex.Message));
-            }
+            return ret;
         }
 
         /// <summary>
         /// 发送一条 SETTER 命令，RetCode 为 0 即成功
         /// </summary>
         private ResultInfo ExecuteSetter(string cmdName, string type, string value)
+        {
+            string retMsg = null;
+            return ExecuteCommand("SETTER", cmdName, type, value, ref retMsg);
+        }
+
+        /// <summary>
+        /// 发送一条 XML 命令，RetCode 为 0 即成功；retMsg 得到设备的 RetMsg
+        /// </summary>
+        private ResultInfo ExecuteCommand(string cmdClass, string cmdName, string type, string value, ref string retMsg)
         {
             if (m_DeviceHandle == IntPtr.Zero)
             {
@@ -731,7 +689,7 @@ namespace DeviceConfigTool.SmartDevice
                 //连接下位机并发送字符串命令
                 CameraTcpClient Camera = new CameraTcpClient(IP);
                 string cmd =
-                    string.Format("<?xml version=\"1.0\" encoding=\"GB2312\" standalone=\"yes\"?><HvCmd Ver=\"3.0\"> <CmdName Class=\"SETTER\" Type=\"{0}\" Value=\"{1}\">{2}</CmdName></HvCmd>\n", type, SecurityElement.Escape(value), cmdName);
+                    string.Format("<?xml version=\"1.0\" encoding=\"GB2312\" standalone=\"yes\"?><HvCmd Ver=\"3.0\"> <CmdName Class=\"{0}\" Type=\"{1}\" Value=\"{2}\">{3}</CmdName></HvCmd>\n", cmdClass, type, SecurityElement.Escape(value), cmdName);
 
                 Console.WriteLine(IP + "正在发送命令: " + cmdName + "...");
                 CommandResult result = Camera.ExecuteXmlCommand(cmd, isOverseas, 3000, 3000, 3000);
@@ -740,6 +698,7 @@ namespace DeviceConfigTool.SmartDevice
 
                 ret.Success = result.RetCode == 0;
                 ret.Message = result.RetCode == 0 ? "执行成功" : "执行失败";
+                retMsg = result.RetMsg;
                 return ret;
             }
             catch (Exception ex)
