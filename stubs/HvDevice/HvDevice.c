@@ -4,15 +4,18 @@
  * object named HvDevice.dll (see HvDevice.targets), which DllImport("HvDevice.dll") loads.
  *
  * What it does: one simulated camera on the network (found by the search at 127.0.0.1, its
- * IP changeable by MAC). Opening that camera's IP gives a handle that keeps the camera's
- * state: IP info, users (admin/admin at first), every int setting, the OSD of streams 0-2,
- * the 16 AGC zones, the parameter XML, the name lists and the stream flags. A setter stores
- * its value and returns 0; a getter answers from the state; any call on a NULL handle fails.
- * A started stream keeps its callback; the MJPEG and H264 streams call it from a worker
- * thread with an empty frame every 40 ms, and a stop joins that worker.
+ * IP changeable by MAC or through a handle). The camera keeps its state in one place, which
+ * every handle opened to its IP shares: IP info, name, users (admin/admin at first), every
+ * int setting, the OSD of streams 0-2, the 16 AGC zones, the parameter XML and the name
+ * lists. A setter stores its value and returns 0; a getter answers from the state; any call
+ * on a NULL handle fails. Uploading the parameter XML also applies the keys that the getters
+ * report (APPLIED below), as a camera applies its parameters. A handle keeps only its
+ * streams: a started stream keeps its callback; the MJPEG and H264 streams call it from a
+ * worker thread with an empty frame every 40 ms, and a stop joins that worker.
  * Only the functions that ISDKDevice's wrappers call are here.
  */
 #include <pthread.h>
+#include <stddef.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -91,7 +94,7 @@ typedef struct {
 } User;
 
 typedef struct {
-    pthread_mutex_t lock; /* guards the XML and the name lists */
+    pthread_mutex_t lock; /* guards the IP info, the XML and the name lists */
     CDevBasicInfo info;
     char dns[INFO_LEN], ntpServer[128], devName[128], lastPlate[128];
     User users[MAX_USERS];
@@ -109,8 +112,12 @@ typedef struct {
     int32_t time[7];
     CHvPoint mjpegRect[2];
     char *xml, *whiteList, *blackList;
-    Stream mjpeg, h264;
 } Device;
+
+/* A handle opened to the camera: only its streams are its own. */
+typedef struct {
+    Stream mjpeg, h264;
+} Handle;
 
 /* ------------------------------------------------------------------ the parameter document */
 /* The form SeltedexDevice.XMLToParameter reads: the root's first child holds the SECTIONs. */
@@ -194,10 +201,10 @@ static const char DEFAULT_XML[] =
 
 /* ------------------------------------------------------------------ the camera on the network */
 #define CAMERA_MAC 0x001A2B3C4D5EULL
-static pthread_mutex_t g_cameraLock = PTHREAD_MUTEX_INITIALIZER;
-static CDevBasicInfo g_camera = {
-    "STANDIN-1", "STANDIN", "NORMAL", "1.0.0", "00-1A-2B-3C-4D-5E", "127.0.0.1", "255.0.0.0",
-    "127.0.0.1", "SN0000000001", "1.0.0", "1.0", "1.0", "1.0", "1.0.0", "1.0"};
+static Device g_camera = {
+    .lock = PTHREAD_MUTEX_INITIALIZER,
+    .info = {"STANDIN-1", "STANDIN", "NORMAL", "1.0.0", "00-1A-2B-3C-4D-5E", "127.0.0.1", "255.0.0.0",
+             "127.0.0.1", "SN0000000001", "1.0.0", "1.0", "1.0", "1.0", "1.0.0", "1.0"}};
 
 static void copyText(char *dst, size_t size, const char *src, size_t len)
 {
@@ -219,6 +226,16 @@ static char *dupText(const char *src, size_t len)
     char *text = malloc(len + 1);
     copyText(text, len + 1, src, len);
     return text;
+}
+
+/* Copies src with its 0 into dst of size bytes; 0 when it does not fit. */
+static int copyOut(char *dst, int32_t size, const char *src)
+{
+    size_t len = strlen(src);
+    if (dst == NULL || size <= 0 || len >= (size_t)size)
+        return 0;
+    memcpy(dst, src, len + 1);
+    return 1;
 }
 
 static void ipToText(char *dst, uint32_t ip)
@@ -273,28 +290,32 @@ static void setNameLists(Device *d, char *white, char *black)
     pthread_mutex_unlock(&d->lock);
 }
 
-#define DEV ((Device *)hHandle)
+#define DEV (&g_camera)
+#define HANDLE ((Handle *)hHandle)
 #define NEED_HANDLE if (hHandle == NULL) return E_FAIL
 #define NEED_STREAM if (hHandle == NULL || nStreamId < 0 || nStreamId > 2) return E_FAIL
 #define STORE(field, value) { NEED_HANDLE; DEV->field = (value); return S_OK; }
+
+/* The camera's settings start from the defaults when it is first opened. */
+static pthread_once_t g_started = PTHREAD_ONCE_INIT;
+static void startCamera(void)
+{
+    setDefaults(&g_camera);
+    setFactoryUsers(&g_camera);
+    setNameLists(&g_camera, dupText("", 0), dupText("", 0));
+}
 
 void *HVAPI_OpenChannel(const char *szIp, const char *szApiVer, int32_t nAddedPortNum)
 {
     (void)szApiVer;
     (void)nAddedPortNum;
-    pthread_mutex_lock(&g_cameraLock);
-    int found = szIp != NULL && strcmp(szIp, g_camera.szIP) == 0;
-    CDevBasicInfo info = g_camera;
-    pthread_mutex_unlock(&g_cameraLock);
+    pthread_mutex_lock(&g_camera.lock);
+    int found = szIp != NULL && strcmp(szIp, g_camera.info.szIP) == 0;
+    pthread_mutex_unlock(&g_camera.lock);
     if (!found)
         return NULL;
-    Device *d = calloc(1, sizeof(Device));
-    pthread_mutex_init(&d->lock, NULL);
-    d->info = info;
-    setDefaults(d);
-    setFactoryUsers(d);
-    setNameLists(d, dupText("", 0), dupText("", 0));
-    return d;
+    pthread_once(&g_started, startCamera);
+    return calloc(1, sizeof(Handle));
 }
 
 /* ------------------------------------------------------------------ users */
@@ -349,17 +370,21 @@ HRESULT HVAPI_ModUser(void *hHandle, const char *szUserName, const char *szOldPa
 HRESULT HVAPI_GetDevBasicInfo(void *hHandle, CDevBasicInfo *pbasicInfo)
 {
     NEED_HANDLE;
+    pthread_mutex_lock(&DEV->lock);
     *pbasicInfo = DEV->info;
+    pthread_mutex_unlock(&DEV->lock);
     return S_OK;
 }
 
 HRESULT HVAPI_SetIPInfo(void *hHandle, const char *szIP, const char *szMask, const char *szGateWay, const char *szDNS)
 {
     NEED_HANDLE;
+    pthread_mutex_lock(&DEV->lock);
     setText(DEV->info.szIP, INFO_LEN, szIP);
     setText(DEV->info.szMask, INFO_LEN, szMask);
     setText(DEV->info.szGateway, INFO_LEN, szGateWay);
     setText(DEV->dns, INFO_LEN, szDNS);
+    pthread_mutex_unlock(&DEV->lock);
     return S_OK;
 }
 
@@ -442,12 +467,76 @@ HRESULT HVAPI_GetParamEx(void *hHandle, uint8_t *XMLDoc, int32_t nBufLen, int32_
     return fits ? S_OK : E_FAIL;
 }
 
+/* The keys that the getters report, and the field each is kept in: an int, or a text of size bytes. */
+typedef struct {
+    const char *path;
+    size_t at, size;
+} Applied;
+#define AT(path, field) {path, offsetof(Device, field), 0}
+#define ZONE(n) AT("CamApp//AGCZone//AGC" #n, agcZone[n - 1])
+#define OSD_KEYS(name, n) AT("Overlay//" name "//Enable", osd[n].fEnable), \
+    AT("Overlay//" name "//DateTime", osd[n].fTimeStampEnable), \
+    {"Overlay//" name "//String", offsetof(Device, osd[n].szText), OSD_TEXT_LEN}, \
+    AT("Overlay//" name "//Size", osd[n].nFontSize), AT("Overlay//" name "//X", osd[n].nPosX), \
+    AT("Overlay//" name "//Y", osd[n].nPosY), AT("Overlay//" name "//R", osd[n].nFontColorR), \
+    AT("Overlay//" name "//G", osd[n].nFontColorG), AT("Overlay//" name "//B", osd[n].nFontColorB)
+static const Applied APPLIED[] = {
+    AT("CamApp//AGCEnable", camera.fAGCEnable), AT("CamApp//AGCTh", camera.nAGCLightBaseLine),
+    AT("CamApp//AGCShutterLOri", camera.nAGCShutterMin), AT("CamApp//AGCShutterHOri", camera.nAGCShutterMax),
+    AT("CamApp//AGCGainLOri", camera.nAGCGainMin), AT("CamApp//AGCGainHOri", camera.nAGCGainMax),
+    AT("CamApp//AWBEnable", camera.fAWBEnable), AT("CamApp//Shutter", camera.nManualShutter),
+    AT("CamApp//Gain", camera.nManualGain), AT("CamApp//GainR", camera.nManualGainR),
+    AT("CamApp//GainG", camera.nManualGainG), AT("CamApp//GainB", camera.nManualGainB),
+    AT("CamApp//AGCScene", aeScene), AT("CamApp//CVBSMode", video.nCVBSDisplayMode),
+    AT("CamApp//JpegAutoCompressEnable", video.fAutoJpegCompressEnable),
+    AT("CamApp//JpegExpectSize", video.nJpegFileSize), AT("CamApp//JpegCompressRate", video.nJpegCompressRate),
+    AT("CamApp//JpegCompressRateHigh", video.nJpegCompressMaxRate),
+    AT("CamApp//JpegCompressRateLow", video.nJpegCompressMinRate), AT("CamApp//TargetBitRate", video.nH264BitRate),
+    AT("CamApp//TargetBitRateSecond", h264SecondBitRate), AT("CamApp//AWBWorkMode", awbWorkMode),
+    AT("CamApp//AutoControlAll", autoControl), AT("CamApp//Resolution", resolution),
+    ZONE(1), ZONE(2), ZONE(3), ZONE(4), ZONE(5), ZONE(6), ZONE(7), ZONE(8),
+    ZONE(9), ZONE(10), ZONE(11), ZONE(12), ZONE(13), ZONE(14), ZONE(15), ZONE(16),
+    OSD_KEYS("H264", 0), OSD_KEYS("JPEG", 1), OSD_KEYS("H264Second", 2),
+};
+
+/* The VALUE text of the key at path ("A//B//C") in xml, or NULL. Each section is the first of
+   its name after its parent's start; a section's own keys stand before its first "</SECTION>",
+   as the program writes them. */
+static char *findValue(const char *xml, const char *path)
+{
+    char tag[160];
+    const char *p = xml, *name = path;
+    for (size_t len; (len = strcspn(name, "/")) < strlen(name); name += len + 2) {
+        snprintf(tag, sizeof tag, "<SECTION name=\"%.*s\"", (int)len, name);
+        if ((p = strstr(p, tag)) == NULL)
+            return NULL;
+    }
+    snprintf(tag, sizeof tag, "<KEY name=\"%s\"", name);
+    const char *key = strstr(p, tag), *sectionEnd = strstr(p, "</SECTION>");
+    if (key == NULL || (sectionEnd != NULL && key > sectionEnd))
+        return NULL;
+    const char *keyEnd = strstr(key, "</KEY>"), *value = strstr(key, "<VALUE"), *valueEnd;
+    if (value == NULL || (keyEnd != NULL && value > keyEnd) || (value = strchr(value, '>')) == NULL ||
+        (valueEnd = strstr(value, "</VALUE>")) == NULL)
+        return NULL;
+    return dupText(value + 1, (size_t)(valueEnd - value - 1));
+}
+
 HRESULT HVAPI_SetParamEx(void *hHandle, uint8_t *XMLDoc)
 {
     NEED_HANDLE;
     if (XMLDoc == NULL)
         return E_FAIL;
     char *xml = dupText((const char *)XMLDoc, strlen((const char *)XMLDoc));
+    for (size_t i = 0; i < sizeof APPLIED / sizeof APPLIED[0]; i++) {
+        char *value = findValue(xml, APPLIED[i].path);
+        char *field = (char *)DEV + APPLIED[i].at;
+        if (value != NULL && APPLIED[i].size == 0)
+            *(int32_t *)field = atoi(value);
+        else if (value != NULL) /* "NULL" is the XML's empty text */
+            setText(field, APPLIED[i].size, strcmp(value, "NULL") == 0 ? "" : value);
+        free(value);
+    }
     pthread_mutex_lock(&DEV->lock);
     free(DEV->xml);
     DEV->xml = xml;
@@ -746,7 +835,7 @@ HRESULT HVAPI_StartRecvMJPEG(void *hHandle, void *pFunc, void *pUserData, int32_
     (void)iVideoID;
     (void)dwRecvFlag;
     NEED_HANDLE;
-    return startStream(&DEV->mjpeg, pFunc, pUserData, MJPEG_FLAG_VAIL, IMAGE_TYPE_JPEG_NORMAL, 1);
+    return startStream(&HANDLE->mjpeg, pFunc, pUserData, MJPEG_FLAG_VAIL, IMAGE_TYPE_JPEG_NORMAL, 1);
 }
 
 HRESULT HVAPI_StartRecvH264Video(void *hHandle, void *pFunc, void *pUserData, int32_t iVideoID,
@@ -757,26 +846,26 @@ HRESULT HVAPI_StartRecvH264Video(void *hHandle, void *pFunc, void *pUserData, in
     (void)dw64EndTimeMS;
     (void)dwRecvFlag;
     NEED_HANDLE;
-    return startStream(&DEV->h264, pFunc, pUserData, H264_FLAG_VAIL, VIDEO_TYPE_H264_NORMAL_I, 1);
+    return startStream(&HANDLE->h264, pFunc, pUserData, H264_FLAG_VAIL, VIDEO_TYPE_H264_NORMAL_I, 1);
 }
 
 HRESULT HVAPI_StopRecvMJPEG(void *hHandle)
 {
     NEED_HANDLE;
-    return stopStream(&DEV->mjpeg);
+    return stopStream(&HANDLE->mjpeg);
 }
 
 HRESULT HVAPI_StopRecvH264Video(void *hHandle)
 {
     NEED_HANDLE;
-    return stopStream(&DEV->h264);
+    return stopStream(&HANDLE->h264);
 }
 
 HRESULT HVAPI_GetConnStatusEx(void *hHandle, uint32_t nStreamType, uint32_t *pdwConnStatus)
 {
     NEED_HANDLE;
-    Stream *s = nStreamType == CONN_TYPE_VIDEO ? &DEV->h264
-              : nStreamType == CONN_TYPE_IMAGE ? &DEV->mjpeg : NULL;
+    Stream *s = nStreamType == CONN_TYPE_VIDEO ? &HANDLE->h264
+              : nStreamType == CONN_TYPE_IMAGE ? &HANDLE->mjpeg : NULL;
     if (s == NULL)
         return E_FAIL;
     *pdwConnStatus = s->running ? CONN_STATUS_NORMAL : CONN_STATUS_DISCONN;
@@ -786,26 +875,14 @@ HRESULT HVAPI_GetConnStatusEx(void *hHandle, uint32_t nStreamType, uint32_t *pdw
 HRESULT HVAPI_CloseEx(void *hHandle)
 {
     NEED_HANDLE;
-    stopStream(&DEV->mjpeg);
-    stopStream(&DEV->h264);
-    free(DEV->xml);
-    free(DEV->whiteList);
-    free(DEV->blackList);
-    pthread_mutex_destroy(&DEV->lock);
-    free(DEV);
+    stopStream(&HANDLE->mjpeg);
+    stopStream(&HANDLE->h264);
+    free(HANDLE);
     return S_OK;
 }
 
 /* ------------------------------------------------------------------ name lists */
 /* A list is entries "PLATE-date" joined by '$', as the program builds it. */
-static int copyOut(char *dst, int32_t size, const char *src)
-{
-    size_t len = strlen(src);
-    if (dst == NULL || size <= 0 || len >= (size_t)size)
-        return 0;
-    memcpy(dst, src, len + 1);
-    return 1;
-}
 
 /* The entry of list whose plate (the text before '-') is plate[0..plateLen), or NULL. */
 static const char *findEntry(const char *list, const char *plate, size_t plateLen, size_t *entryLen)
@@ -954,9 +1031,9 @@ HRESULT HVAPI_SearchDeviceEx(CDevBasicInfo *rgDevInfo, int32_t *pnDevCount)
 {
     if (rgDevInfo == NULL || pnDevCount == NULL || *pnDevCount < 1)
         return E_FAIL;
-    pthread_mutex_lock(&g_cameraLock);
-    rgDevInfo[0] = g_camera;
-    pthread_mutex_unlock(&g_cameraLock);
+    pthread_mutex_lock(&g_camera.lock);
+    rgDevInfo[0] = g_camera.info;
+    pthread_mutex_unlock(&g_camera.lock);
     *pnDevCount = 1;
     return S_OK;
 }
@@ -966,10 +1043,10 @@ HRESULT HVAPI_SetIPByMacAddrEx(uint64_t dw64MacAddr, uint32_t dwIP, uint32_t dwM
 {
     if (dw64MacAddr != CAMERA_MAC)
         return E_FAIL;
-    pthread_mutex_lock(&g_cameraLock);
-    ipToText(g_camera.szIP, dwIP);
-    ipToText(g_camera.szMask, dwMask);
-    ipToText(g_camera.szGateway, dwGateway);
-    pthread_mutex_unlock(&g_cameraLock);
+    pthread_mutex_lock(&g_camera.lock);
+    ipToText(g_camera.info.szIP, dwIP);
+    ipToText(g_camera.info.szMask, dwMask);
+    ipToText(g_camera.info.szGateway, dwGateway);
+    pthread_mutex_unlock(&g_camera.lock);
     return S_OK;
 }

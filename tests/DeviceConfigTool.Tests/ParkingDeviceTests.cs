@@ -140,6 +140,27 @@ namespace DeviceConfigTool.Tests
         }
 
         [Fact]
+        public void Settings_uploaded_with_the_parameters_stay_on_re_read_and_on_another_connection()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                ParameterKey agc = device.Keys.Single(r => r.Path == "CamApp//AGCTh");
+                ParameterKey size = device.Keys.Single(r => r.Path == "Overlay//JPEG//Size");
+                agc.Value = "120";
+                size.Value = "48";
+
+                Assert.True(Execute(device, new DeviceCommand() { CommandKey = SeltedexDevice.CMD_SAVEPARAMETER, Parameters = 0 }));
+                Assert.True(device.InitDeviceInfo(true).Success);
+                Assert.Equal("120", agc.Value);
+                Assert.Equal("48", size.Value);
+                using (ParkingDevice other = AddDevice())
+                {
+                    Assert.Equal("120", other.Keys.Single(r => r.Path == "CamApp//AGCTh").Value);
+                }
+            }
+        }
+
+        [Fact]
         public void Single_key_command_is_applied_and_reported_by_NotifyCMDExcuted()
         {
             using (ParkingDevice device = AddDevice())
@@ -166,7 +187,6 @@ namespace DeviceConfigTool.Tests
                 Assert.Equal(DeviceStatus.重连, device.Status);
 
                 ParameterKey scene = device.Keys.Single(r => r.Path == "CamApp//AGCScene");
-                Assert.Equal("0", scene.Value);
                 scene.Value = "3";
                 Assert.True(Execute(device, new DeviceCommand() { CommandKey = SeltedexDevice.CMD_AGCSCENE, Parameters = scene }));
 
