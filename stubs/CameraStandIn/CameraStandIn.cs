@@ -1,6 +1,6 @@
 // 相机网络服务的普通替身：代替相机的 TCP 9910（XML 命令）与 WebSocket 9904（识别结果推送）两个服务，
 // 只为运行和测试本程序。监听 127.0.0.1；SETTER 把 Value 存在命令名下，对应的 GETTER 答所存的值；
-// 每个连上 WebSocket 的客户端收到给定车牌各一条识别结果。
+// 每个连上 WebSocket 的客户端收到给定车牌各一条识别结果；给了图片时，它作为最佳抓拍和最新抓拍两张图附上。
 // 启动：dotnet run --project stubs/CameraStandIn -- --plate 京A12345 --plate 粤B23456 [--picture 图片文件]
 using System.Net;
 using System.Net.Sockets;
@@ -95,9 +95,10 @@ namespace Stubs
 
         public void Dispose()
         {
-            m_Cts.Cancel();
+            // 停止时正在断开的连接可能已被释放（ObjectDisposedException）：停止照样完成
+            try { m_Cts.Cancel(); } catch (AggregateException) { }
             m_Tcp.Stop();
-            m_Http.Close();
+            try { m_Http.Close(); } catch (ObjectDisposedException) { }
         }
 
         #region TCP 9910
@@ -280,13 +281,18 @@ namespace Stubs
                 .ToString(SaveOptions.DisableFormatting);
         }
 
-        // 图片段：(uint id, uint len, 字节)；给了图片文件时作为 id 0（最佳抓拍）
+        // 图片段：(uint id, uint len, 字节)…；给了图片文件时作为 id 0（最佳抓拍）和 id 1（最新抓拍）各一张
         byte[] Pictures()
         {
             if (m_Picture == null) return null;
-            byte[] pic = new byte[8 + m_Picture.Length];
-            BitConverter.GetBytes(m_Picture.Length).CopyTo(pic, 4);
-            m_Picture.CopyTo(pic, 8);
+            int one = 8 + m_Picture.Length;
+            byte[] pic = new byte[2 * one];
+            for (int id = 0; id < 2; id++)
+            {
+                BitConverter.GetBytes(id).CopyTo(pic, id * one);
+                BitConverter.GetBytes(m_Picture.Length).CopyTo(pic, id * one + 4);
+                m_Picture.CopyTo(pic, id * one + 8);
+            }
             return pic;
         }
 

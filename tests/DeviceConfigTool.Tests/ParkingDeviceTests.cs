@@ -220,6 +220,9 @@ namespace DeviceConfigTool.Tests
                 Assert.Equal(StandInFixture.Plate, row.PlateName);
                 Assert.Equal(m_Fixture.Picture, File.ReadAllBytes(row.BestSnapshot));
                 Assert.StartsWith(device.ResultSavePath, row.BestSnapshot);
+                // 结果页双击行打开的是 LastSnapshot
+                Assert.True(File.Exists(row.LastSnapshot));
+                Assert.StartsWith(device.ResultSavePath, row.LastSnapshot);
                 string plateNo = device.isOverseas ? StandInFixture.Plate : StandInFixture.Plate.Substring(1);
                 Assert.Contains(Directory.GetFiles(device.ResultSavePath, "*.txt", SearchOption.AllDirectories),
                     file => File.ReadAllText(file).Trim() == plateNo);
