@@ -126,6 +126,10 @@ namespace DeviceConfigTool.Tests
                 ParameterKey key = device.Keys.Single(r => r.Path == "HvDsp//Identify//StreetName");
                 key.Value = "东门入口";
                 Assert.True(key.IsChanged);
+                // 过滤规则在页面上一行一条，上传时是设备的 "$A$B$" 形式
+                ParameterKey leach = device.Keys.Single(r => r.Path == "HvDsp//FilterRule//Leach");
+                string rules = "黄*=1" + Environment.NewLine + "黑*=1";
+                leach.Value = rules;
 
                 DeviceCommand save = new DeviceCommand() { CommandKey = SeltedexDevice.CMD_SAVEPARAMETER, Parameters = 0 };
                 Assert.True(Execute(device, save));
@@ -136,6 +140,8 @@ namespace DeviceConfigTool.Tests
                 Assert.True(device.InitDeviceInfo(true).Success);
                 Assert.Equal("东门入口", key.Value);
                 Assert.False(key.IsChanged);
+                Assert.Equal(rules, leach.Value);
+                Assert.False(leach.IsChanged);
             }
         }
 

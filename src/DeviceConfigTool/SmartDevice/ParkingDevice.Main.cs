@@ -188,6 +188,11 @@ namespace DeviceConfigTool.SmartDevice
                 {
                     XMLToParameter(null, node, sections, keys);
                 }
+                // 三个过滤规则与保存后的显示处理相同：设备的 "$A$B$" 形式改为一行一条
+                foreach (ParameterKey key in keys.Where(r => (r.Path == "HvDsp//FilterRule//Compaty" || r.Path == "HvDsp//FilterRule//Replace" || r.Path == "HvDsp//FilterRule//Leach") && !string.IsNullOrWhiteSpace(r.Value)))
+                {
+                    key.Value = string.Join(Environment.NewLine, key.Value.Trim().Split(new string[] { "$" }, StringSplitOptions.RemoveEmptyEntries));
+                }
                 m_DeviceXml = doc;
                 if (IsUpdate && Parameters.Count > 0)
                 {
