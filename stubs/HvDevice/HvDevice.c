@@ -204,7 +204,8 @@ static const char DEFAULT_XML[] =
 static Device g_camera = {
     .lock = PTHREAD_MUTEX_INITIALIZER,
     .info = {"STANDIN-1", "STANDIN", "NORMAL", "1.0.0", "00-1A-2B-3C-4D-5E", "127.0.0.1", "255.0.0.0",
-             "127.0.0.1", "SN0000000001", "1.0.0", "1.0", "1.0", "1.0", "1.0.0", "1.0"}};
+             "127.0.0.1", "SN0000000001", "1.0.0", "1.0", "1.0", "1.0", "1.0.0", "1.0"},
+    .devName = "CAMERA-1"};
 
 static void copyText(char *dst, size_t size, const char *src, size_t len)
 {
@@ -392,6 +393,16 @@ HRESULT HVAPI_SetCustomizedDevName(void *hHandle, const char *DevName)
 {
     NEED_HANDLE;
     setText(DEV->devName, sizeof DEV->devName, DevName);
+    return S_OK;
+}
+
+/* *DevNameLen gives the buffer's size and comes back as the name's length. */
+HRESULT HVAPI_GetCustomizedDevName(void *hHandle, char *DevName, int32_t *DevNameLen)
+{
+    NEED_HANDLE;
+    if (!copyOut(DevName, *DevNameLen, DEV->devName))
+        return E_FAIL;
+    *DevNameLen = (int32_t)strlen(DEV->devName);
     return S_OK;
 }
 

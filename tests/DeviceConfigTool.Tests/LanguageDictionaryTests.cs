@@ -22,7 +22,7 @@ namespace DeviceConfigTool.Tests
         [Fact]
         public void Both_dictionaries_hold_every_key_the_code_looks_up()
         {
-            var pattern = new Regex(@"(?:GetResourceText|GetResourceString|FindResource|(?:MessageDlg|ExecuteResultWindow)\.Show)\(""([^""]+)""|DynamicResource ([^}""]+)\}");
+            var pattern = new Regex(@"(?:GetResourceText|GetResourceString|FindResource|(?:MessageDlg|ExecuteResultWindow)\.Show)\(\s*(?:msgKey:\s*)?""([^""]+)""|DynamicResource ([^}""]+)\}");
             var storyboards = new[] { "ShowAnimation", "HideAnimation" };
             var keys = Directory.GetFiles(Path.Combine(Src, ".."), "*.*", SearchOption.AllDirectories)
                 .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !f.Contains("Language") && !f.Contains("/obj/"))
@@ -36,6 +36,8 @@ namespace DeviceConfigTool.Tests
             Assert.Empty(keys.Where(k => !en.ContainsKey(k)));
             // 中文键本身就是文字；非中文的键（如 Label_OK）在中文字典中也要有
             Assert.Empty(keys.Where(k => Regex.IsMatch(k, "^[A-Za-z_]+$") && !zh.ContainsKey(k)));
+            // ShowWait 查找不到时显示英文，不显示键
+            Assert.Contains("请等待", zh.Keys);
             // 格式键保留占位符
             foreach (var key in new[] { "不支持的文件格式", "跳过记录", "上传白名单完成" })
             {

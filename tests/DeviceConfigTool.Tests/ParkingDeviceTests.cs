@@ -167,6 +167,20 @@ namespace DeviceConfigTool.Tests
         }
 
         [Fact]
+        public void Name_set_with_SetName_is_read_back_from_the_device()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                Assert.False(string.IsNullOrEmpty(device.DeviceName));
+                Assert.True(Execute(device, new DeviceCommand() { CommandKey = SeltedexDevice.CMD_SETNAME, Parameters = "西门出口" }));
+
+                device.DeviceName = "";
+                Assert.True(device.InitDeviceInfo(true).Success);
+                Assert.Equal("西门出口", device.DeviceName);
+            }
+        }
+
+        [Fact]
         public void Single_key_command_is_applied_and_reported_by_NotifyCMDExcuted()
         {
             using (ParkingDevice device = AddDevice())

@@ -145,6 +145,7 @@ namespace DeviceConfigTool.SmartDevice
             {
                 return new ResultInfo(false, string.Format("【{0}】获取设备基本信息失败。", IP));
             }
+            DeviceName = ISDKDevice.GetCustomizedDevName(m_DeviceHandle) ?? DeviceName;
             string xml = DownLoadDeviceXML();
             if (xml == null)
             {

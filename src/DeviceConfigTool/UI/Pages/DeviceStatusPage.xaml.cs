@@ -374,6 +374,25 @@ namespace DeviceConfigTool.UI.Pages
         }
 
         /// <summary>
+        /// 修改名称按钮点击：确定后向当前设备发送改名命令，名称在设备的 DeviceName 变化时更新
+        /// </summary>
+        private void btnModifyName_Click(object sender, RoutedEventArgs e)
+        {
+            App app = (App)App.Current;
+            if (app.m_currentDevice == null)
+            {
+                return;
+            }
+            ModifyDevNamePage dlg = new ModifyDevNamePage(app.m_currentDevice.DeviceName);
+            dlg.Owner = Window.GetWindow(this);
+            if (dlg.ShowDialog() == true)
+            {
+                DeviceCommand cmd = new DeviceCommand() { CommandKey = SeltedexDevice.CMD_SETNAME, Parameters = dlg.NewDeviceName };
+                app.m_currentDevice.SendCommand(new DeviceCommand[] { cmd });
+            }
+        }
+
+        /// <summary>
         /// 滚动条鼠标滚轮滚动事件
         /// </summary>
         private void ScrollViewer_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
