@@ -297,9 +297,10 @@ static void setNameLists(Device *d, char *white, char *black)
 #define NEED_STREAM if (hHandle == NULL || nStreamId < 0 || nStreamId > 2) return E_FAIL
 #define STORE(field, value) { NEED_HANDLE; DEV->field = (value); return S_OK; }
 
-/* The camera's settings start from the defaults when it is first opened. */
+/* Factory settings: the defaults, the first user list and empty name lists. The camera
+   starts from them when it is first opened. */
 static pthread_once_t g_started = PTHREAD_ONCE_INIT;
-static void startCamera(void)
+static void restoreFactory(void)
 {
     setDefaults(&g_camera);
     setFactoryUsers(&g_camera);
@@ -315,7 +316,7 @@ void *HVAPI_OpenChannel(const char *szIp, const char *szApiVer, int32_t nAddedPo
     pthread_mutex_unlock(&g_camera.lock);
     if (!found)
         return NULL;
-    pthread_once(&g_started, startCamera);
+    pthread_once(&g_started, restoreFactory);
     return calloc(1, sizeof(Handle));
 }
 
@@ -453,13 +454,10 @@ HRESULT HVAPI_RestoreDefaultParam(void *hHandle)
     return S_OK;
 }
 
-/* Factory settings also bring back the first user list and empty name lists. */
 HRESULT HVAPI_RestoreFactoryParam(void *hHandle)
 {
     NEED_HANDLE;
-    setDefaults(DEV);
-    setFactoryUsers(DEV);
-    setNameLists(DEV, dupText("", 0), dupText("", 0));
+    restoreFactory();
     return S_OK;
 }
 
