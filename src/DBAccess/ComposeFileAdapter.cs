@@ -14,6 +14,7 @@ namespace DBAccess {
             cmd.Connection = base.Connection;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = SQL;
+            this.Adapter.SelectCommand?.Dispose();
             this.Adapter.SelectCommand = cmd;
             DeviceManageDataSet.ComposeFileDataTable dataTable = new DeviceManageDataSet.ComposeFileDataTable();
             this.Adapter.Fill(dataTable);
@@ -26,6 +27,7 @@ namespace DBAccess {
             cmd.Connection = base.Connection;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = "select max(ComposeID) as MaxRowID from ComposeFile;";
+            this.Adapter.SelectCommand?.Dispose();
             this.Adapter.SelectCommand = cmd;
 
             DataSet dt = new DataSet();

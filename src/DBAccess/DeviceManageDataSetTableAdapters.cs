@@ -20,7 +20,8 @@ namespace DBAccess {
             cmd.Connection = base.Connection;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = SQL;
-            // Replaces the adapter's SelectCommand; the old command is not disposed.
+            // 换下的查询命令先释放，不留语句与文件锁到回收时
+            this.Adapter.SelectCommand?.Dispose();
             this.Adapter.SelectCommand = cmd;
             DeviceManageDataSet.OptionDataTable dataTable = new DeviceManageDataSet.OptionDataTable();
             this.Adapter.Fill(dataTable);
@@ -37,6 +38,7 @@ namespace DBAccess {
             cmd.Connection = base.Connection;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = "select max(OptionID) as MaxRowID from Option;";
+            this.Adapter.SelectCommand?.Dispose();
             this.Adapter.SelectCommand = cmd;
 
             DataSet dt = new DataSet();
@@ -67,6 +69,7 @@ namespace DBAccess {
             cmd.Connection = base.Connection;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = SQL;
+            this.Adapter.SelectCommand?.Dispose();
             this.Adapter.SelectCommand = cmd;
             DeviceManageDataSet.PlateResultDataTable dataTable = new DeviceManageDataSet.PlateResultDataTable();
             this.Adapter.Fill(dataTable);
@@ -79,6 +82,7 @@ namespace DBAccess {
             cmd.Connection = base.Connection;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = "select max(DeviceResultID) as MaxRowID from PlateResult;";
+            this.Adapter.SelectCommand?.Dispose();
             this.Adapter.SelectCommand = cmd;
 
             DataSet dt = new DataSet();
@@ -107,6 +111,7 @@ namespace DBAccess {
             cmd.Connection = base.Connection;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = SQL;
+            this.Adapter.SelectCommand?.Dispose();
             this.Adapter.SelectCommand = cmd;
             DeviceManageDataSet.VideoResultDataTable dataTable = new DeviceManageDataSet.VideoResultDataTable();
             this.Adapter.Fill(dataTable);
@@ -119,6 +124,7 @@ namespace DBAccess {
             cmd.Connection = base.Connection;
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.CommandText = "select max(HistoryVideoID) as MaxRowID from VideoResult;";
+            this.Adapter.SelectCommand?.Dispose();
             this.Adapter.SelectCommand = cmd;
 
             DataSet dt = new DataSet();

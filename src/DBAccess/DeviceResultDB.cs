@@ -108,8 +108,8 @@ namespace DBAccess
 
         /// <summary>
         /// Setting this to a folder switches the connection to that folder's DeviceResult.db. The
-        /// same size rotation and template copy apply as in the constructor. The same path is a
-        /// no-op.
+        /// same size rotation and template copy apply as in the constructor. The same path, once
+        /// opened, is a no-op.
         /// </summary>
         public String MDBFilePath
         {
@@ -121,13 +121,11 @@ namespace DBAccess
                 {
                     return;
                 }
-                // m_dbFile is changed before the lock is taken, so a reader can see the new path
-                // while the old connection is still open.
-                m_dbFile = newFile;
                 lock (sql_lock)
                 {
                     m_DBConnect.Close();
                     m_DBConnect.Dispose();
+                    m_dbFile = String.Empty;
                     // A new connection is always Closed, so the block below always runs.
                     m_DBConnect = new SQLiteConnection();
 
@@ -177,10 +175,11 @@ namespace DBAccess
                                 }
                             }
                         }
-                        m_dbFile = newFile;
 
                         m_DBConnect.ConnectionString = connectStr.ToString();
                         m_DBConnect.Open();
+                        // 打开成功后才记下新路径：失败时再设同一目录会重试
+                        m_dbFile = newFile;
                     }
                     // The shared plate adapter must be pointed at the new connection, or
                     // CommitNewPlate would keep using the disposed one.

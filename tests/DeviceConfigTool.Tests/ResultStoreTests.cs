@@ -106,6 +106,32 @@ namespace DeviceConfigTool.Tests
         }
 
         [Fact]
+        public void Folder_switch_that_failed_is_retried_when_the_same_folder_is_set_again()
+        {
+            string dir = NewFolder();
+            try
+            {
+                using (DeviceResultDB db = new DeviceResultDB(dir))
+                {
+                    string next = Path.Combine(dir, "next");
+                    Assert.ThrowsAny<IOException>(() => db.MDBFilePath = next);
+                    Directory.CreateDirectory(next);
+                    db.MDBFilePath = next;
+
+                    Assert.Equal(Path.Combine(next, "DeviceResult.db"), db.MDBFilePath);
+                    DeviceManageDataSet.PlateResultRow row = new DeviceManageDataSet.PlateResultDataTable().NewPlateResultRow();
+                    row.Table.Rows.Add(row);
+                    row.AddDate = DateTime.Now;
+                    Assert.True(db.CommitNewPlate(ref row));
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void Video_record_round_trip()
         {
             string dir = NewFolder();
