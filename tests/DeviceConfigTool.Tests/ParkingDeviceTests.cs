@@ -238,6 +238,7 @@ namespace DeviceConfigTool.Tests
                     return row != null;
                 }));
                 Assert.Equal(StandInFixture.Plate, row.PlateName);
+                Assert.Contains(device.QueryPlateResult("", "", "", "", "", "", null, null), r => r.PlateName == StandInFixture.Plate);
                 Assert.Equal(m_Fixture.Picture, File.ReadAllBytes(row.BestSnapshot));
                 Assert.StartsWith(device.ResultSavePath, row.BestSnapshot);
                 // 结果页双击行打开的是 LastSnapshot

@@ -438,6 +438,7 @@ namespace Seltedex.SmartDevice
                         MJPEGSavePathValue = string.Empty;
                         ResultSavePathValue = string.Empty;
                         CaptureImagePath = string.Empty;
+                        ComposeImagePathValue = string.Empty;
                     }
                     // Raised on both success and failure, so bindings see the path cleared when
                     // creation fails.
@@ -2611,9 +2612,9 @@ namespace Seltedex.SmartDevice
         {
             try
             {
-                // Opens the result database under SavePath for this query only. Any exception is
-                // swallowed.
-                using (DeviceResultDB ResultDB = new DeviceResultDB(this.SavePathValue, "", false, false))
+                // Opens the result database under ResultSavePath, where results are stored, for
+                // this query only. Any exception is swallowed.
+                using (DeviceResultDB ResultDB = new DeviceResultDB(this.ResultSavePathValue, "", false, false))
                 {
                     return ResultDB.QueryPlateResult(plateNo, recorderType, roadNo, peccancy, cardType, mark, from, end);
                 }
@@ -2627,7 +2628,7 @@ namespace Seltedex.SmartDevice
             DeviceManageDataSet.ComposeFileDataTable tablecomposefile = null;
             try
             {
-                using (DeviceResultDB ResultDB = new DeviceResultDB(this.SavePathValue, "", false, false))
+                using (DeviceResultDB ResultDB = new DeviceResultDB(this.ResultSavePathValue, "", false, false))
                 {
                     tablecomposefile = ResultDB.QueryComposeFile(DeviceResultID);
                 }
@@ -2977,10 +2978,10 @@ namespace Seltedex.SmartDevice
         {
             CommandEvent args = (CommandEvent)parameter;
             // Subscribers are checked again because they may have been removed before the pool
-            // thread runs.
+            // thread runs; the handler is read once, so the last one leaving in between is no fault.
             if (NotifyCMDExcuted != null)
             {
-                this.NotifyCMDExcuted(args.Sender, args.Command, args.Result);
+                this.NotifyCMDExcuted?.Invoke(args.Sender, args.Command, args.Result);
             }
         }
         protected virtual bool ProcessCommand(SeltedexDevice Device, DeviceCommand dcCommand)
