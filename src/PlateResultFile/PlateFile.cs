@@ -720,9 +720,8 @@ namespace PlateResultFile
 
     public bool SaveTrafficInfo(DateTime dt, string filename, string pString)
     {
-      // The SaveDoc hour folder follows the hour of day only. A stamp with the same hour on
-      // another day keeps the earlier folder.
-      if (this.m_prestrTime == DateTime.MinValue || this.m_prestrTime.Hour != dt.Hour)
+      // The SaveDoc hour folder follows the day and the hour of the stamp.
+      if (this.m_prestrTime == DateTime.MinValue || this.m_prestrTime.Date != dt.Date || this.m_prestrTime.Hour != dt.Hour)
         this.m_prestrTime = dt;
       try
       {
