@@ -797,16 +797,14 @@ namespace DeviceConfigTool.CommonUtilityTool
                 return imageDict;
 
             int pos = 0;
-            // Each image is an 8-byte entry of id and length followed by its bytes; pos >= 0 ends
-            // the loop if the int addition of a large length wraps negative.
+            // 每张图片为 8 字节的 ID 与长度，后接其字节
             while (pos >= 0 && pos + 8 <= picDataBytes.Length)
             {
                 uint imageId = BitConverter.ToUInt32(picDataBytes, pos);
                 uint imageLen = BitConverter.ToUInt32(picDataBytes, pos + 4);
                 pos += 8;
 
-                // An image that would run past the buffer is not copied, but pos still advances by
-                // its length, which normally ends the loop.
+                // 超出缓冲区的图片不复制
                 if (imageLen > 0 && pos + imageLen <= picDataBytes.Length)
                 {
                     byte[] imgBytes = new byte[imageLen];
@@ -820,9 +818,8 @@ namespace DeviceConfigTool.CommonUtilityTool
                     }
                 }
 
-                // A zero length moves on to the next 8-byte entry, so empty images are skipped
-                // without stopping the loop.
-                pos += (int)imageLen;
+                // 长度为 0 时移到下一项；超出缓冲区的长度（如损坏的、接近 uint 上限的值）把位置移到末尾，结束循环
+                pos = (int)Math.Min(pos + imageLen, picDataBytes.Length);
             }
 
             return imageDict;
