@@ -92,9 +92,8 @@ namespace DeviceConfigTool.CommonUtilityTool
             if (_disposed)
                 throw new ObjectDisposedException("CameraWebsocketClient", "类型 CameraWebsocketClient 的实例已被释放。");
 
-            // Only an open link is treated as running; a connection still opening is replaced by a
-            // new client.
-            if (_client != null && _client.State == WebSocket4Net.WebSocketState.Open)
+            // 已打开或正在连接的链接都算在运行：正在连接时不另建客户端，失败时由重连接手
+            if (_client != null && (_client.State == WebSocket4Net.WebSocketState.Open || _client.State == WebSocket4Net.WebSocketState.Connecting))
             {
                 Log("客户端已在运行中");
                 return;
@@ -103,6 +102,9 @@ namespace DeviceConfigTool.CommonUtilityTool
             _isManualStop = false;
             _reconnectAttempts = 0;
 
+            // 待发的重连与未打开的旧客户端先放下，旧客户端的连接与事件不再留着
+            StopReconnectTimer();
+            CleanupClient();
             Connect();
         }
 
