@@ -30,6 +30,8 @@ namespace DeviceConfigTool.CommonUtilityTool
                     // 1. 创建TCP Socket连接到设备 (端口为9910)
                     using (TcpClient client = new TcpClient(_ip, _port))
                     {
+                        // 设备连上后不应答时，读取超时失败，而不是永远等待
+                        client.ReceiveTimeout = 3000;
                         using (NetworkStream stream = client.GetStream())
                         {
                             // 2. 将XML字符串转换为字节数组
@@ -232,12 +234,13 @@ namespace DeviceConfigTool.CommonUtilityTool
                 tcp.ReceiveBufferSize = 1024 * 1024;
                 tcp.SendBufferSize = 1024 * 1024;
 
-                // 连接
-                if (!tcp.ConnectAsync(_ip, _port)
-                        .Wait(nConnectTimeout))
+                // 连接：WaitAny 不把连接失败包成 AggregateException，失败时 GetResult 抛出原来的 SocketException
+                Task connect = tcp.ConnectAsync(_ip, _port);
+                if (Task.WaitAny(new[] { connect }, nConnectTimeout) < 0)
                 {
                     throw new TimeoutException("连接设备超时");
                 }
+                connect.GetAwaiter().GetResult();
 
                 using (NetworkStream stream = tcp.GetStream())
                 {
@@ -616,10 +619,8 @@ namespace DeviceConfigTool.CommonUtilityTool
             StringBuilder sb = new StringBuilder();
             using (XmlWriter writer = XmlWriter.Create(sb, settings))
             {
-                // The declaration produced by a StringBuilder writer names the UTF-16 encoding of
-                // the string, not the GB2312 set in the settings, even though the bytes sent are
-                // later encoded as GB2312 or UTF-8.
-                writer.WriteStartDocument(true); // standalone="yes"
+                // 写到 StringBuilder 时 WriteStartDocument 声明的是字符串的 UTF-16；这里与其他命令一样声明 GB2312
+                writer.WriteProcessingInstruction("xml", "version=\"1.0\" encoding=\"GB2312\" standalone=\"yes\"");
                 writer.WriteStartElement("HvCmd");
                 writer.WriteAttributeString("Ver", "3.0");
 
