@@ -92,9 +92,8 @@ namespace DeviceConfigTool.CommonUtilityTool
             if (_disposed)
                 throw new ObjectDisposedException("CameraWebsocketClient", "类型 CameraWebsocketClient 的实例已被释放。");
 
-            // Only an open link is treated as running; a connection still opening is replaced by a
-            // new client.
-            if (_client != null && _client.State == WebSocket4Net.WebSocketState.Open)
+            // 已打开或正在连接的链接都算在运行：正在连接时不另建客户端，失败时由重连接手
+            if (_client != null && (_client.State == WebSocket4Net.WebSocketState.Open || _client.State == WebSocket4Net.WebSocketState.Connecting))
             {
                 Log("客户端已在运行中");
                 return;
@@ -103,6 +102,9 @@ namespace DeviceConfigTool.CommonUtilityTool
             _isManualStop = false;
             _reconnectAttempts = 0;
 
+            // 待发的重连与未打开的旧客户端先放下，旧客户端的连接与事件不再留着
+            StopReconnectTimer();
+            CleanupClient();
             Connect();
         }
 
@@ -797,16 +799,14 @@ namespace DeviceConfigTool.CommonUtilityTool
                 return imageDict;
 
             int pos = 0;
-            // Each image is an 8-byte entry of id and length followed by its bytes; pos >= 0 ends
-            // the loop if the int addition of a large length wraps negative.
+            // 每张图片为 8 字节的 ID 与长度，后接其字节
             while (pos >= 0 && pos + 8 <= picDataBytes.Length)
             {
                 uint imageId = BitConverter.ToUInt32(picDataBytes, pos);
                 uint imageLen = BitConverter.ToUInt32(picDataBytes, pos + 4);
                 pos += 8;
 
-                // An image that would run past the buffer is not copied, but pos still advances by
-                // its length, which normally ends the loop.
+                // 超出缓冲区的图片不复制
                 if (imageLen > 0 && pos + imageLen <= picDataBytes.Length)
                 {
                     byte[] imgBytes = new byte[imageLen];
@@ -820,9 +820,8 @@ namespace DeviceConfigTool.CommonUtilityTool
                     }
                 }
 
-                // A zero length moves on to the next 8-byte entry, so empty images are skipped
-                // without stopping the loop.
-                pos += (int)imageLen;
+                // 长度为 0 时移到下一项；超出缓冲区的长度（如损坏的、接近 uint 上限的值）把位置移到末尾，结束循环
+                pos = (int)Math.Min(pos + imageLen, picDataBytes.Length);
             }
 
             return imageDict;
