@@ -72,13 +72,8 @@ namespace DeviceConfigTool.UI.Pages
             App app = (App)App.Current;
             app.CurrentDeviceChanged += Application_NotifyCurrentDeviceChanged;
 
-            // Only the command notification is attached here. Property changes are subscribed only
-            // through CurrentDeviceChanged.
-            if (app.m_currentDevice != null)
-            {
-                app.m_currentDevice.NotifyCMDExcuted += CurrentDevice_NotifyCMDExcuted;
-                InitParameter(app.m_currentDevice);
-            }
+            // 与切换设备相同：订阅当前设备的命令和属性通知，并填写名称、序列号、状态和加密信息
+            Application_NotifyCurrentDeviceChanged(null, app.m_currentDevice);
 
             //设置数据上下文为当前页面
             this.DataContext = this;
@@ -95,6 +90,7 @@ namespace DeviceConfigTool.UI.Pages
             if (app.m_currentDevice != null)
             {
                 app.m_currentDevice.NotifyCMDExcuted -= CurrentDevice_NotifyCMDExcuted;
+                app.m_currentDevice.PropertyChanged -= CurrentDevice_PropertyChanged;
             }
 
             //取消数据上下文绑定
@@ -136,6 +132,8 @@ namespace DeviceConfigTool.UI.Pages
                     txtStatus.Text = GetDevConnStatus(newDevice.IsOnline);
                 }));
 
+                // 先清空上一台设备的加密信息，查询失败时不再显示它
+                UpdateUI(() => txtEncrypt.Text = "");
                 try
                 {
                     // The encryption query is synchronous, so this handler does not return until
@@ -143,7 +141,7 @@ namespace DeviceConfigTool.UI.Pages
                     CameraTcpClient camTcpClient = new CameraTcpClient(newDevice.IP);
                     CommandResult res = camTcpClient.SendHvCommand("GetEncrpytInfo", "GETTER", "STRING", "0", newDevice.isOverseas, 10000, 10000);
                     // The field is updated only for return code 0 with a non-empty reply.
-                    // Otherwise txtEncrypt keeps its current text.
+                    // Otherwise txtEncrypt stays empty.
                     if (res.RetCode == 0 && res.RetMsg != string.Empty)
                     {
                         string strEncrypt = res.RetMsg;
