@@ -21,6 +21,7 @@ namespace DeviceConfigTool.UI.Dialogs
         private DateTime _startTime;             // 首次弹出时间
         private const double MAX_STAY_SECONDS = 1.5; // 最大停留时间（1.5秒）
         private DateTime? _firstShowTime;
+        private bool _hiding;                    // 隐藏动画播放中
         // ====================================================
 
         private ExecuteResultWindow(string messageKey, bool isSuccess)
@@ -133,6 +134,12 @@ namespace DeviceConfigTool.UI.Dialogs
             // ====================================================
 
             TxtMessage.Text = Application.Current?.TryFindResource(messageKey)?.ToString() ?? messageKey;
+            // 隐藏动画播放中来了新消息：取消关闭，重新显示
+            if (_hiding)
+            {
+                _hiding = false;
+                (FindResource("ShowAnimation") as Storyboard)?.Begin();
+            }
 
             // Each update inside the window restarts the countdown at 0.7 s. Example: updates at
             // 0.2 s and 0.8 s keep it open until about 1.5 s.
@@ -152,9 +159,11 @@ namespace DeviceConfigTool.UI.Dialogs
             if (FindResource("HideAnimation") is Storyboard hideAnim)
             {
                 // _currentInstance is cleared only when the animation finishes. A Show during the
-                // 0.3 s fade still finds the loaded instance and updates it.
+                // 0.3 s fade still finds the loaded instance and updates it, which cancels the close.
+                _hiding = true;
                 hideAnim.Completed += (s, e) =>
                 {
+                    if (!_hiding) return;
                     Close();
                     _currentInstance = null;
                 };
