@@ -65,7 +65,8 @@ namespace DeviceConfigTool.UI.UIControl
             {
                 BitmapImage bitmap = new BitmapImage();
                 bitmap.BeginInit();
-                bitmap.UriSource = new Uri(path, UriKind.Absolute);
+                // 相对路径按当前目录补全，调用方的 File.Exists 也是这样判断的
+                bitmap.UriSource = new Uri(System.IO.Path.GetFullPath(path), UriKind.Absolute);
                 // OnLoad reads the whole image during EndInit, so a bad path or file throws here
                 // instead of failing later during display.
                 bitmap.CacheOption = BitmapCacheOption.OnLoad; // 立即加载
@@ -74,8 +75,8 @@ namespace DeviceConfigTool.UI.UIControl
             }
             catch (Exception)
             {
-                // 图片加载失败则关闭
-                this.Close();
+                // 图片加载失败则在窗口显示后关闭；构造中关闭会使调用方随后的 Show 抛出异常
+                this.Loaded += (s, e) => this.Close();
             }
         }
 
