@@ -99,7 +99,8 @@ namespace DeviceConfigTool.UI.Dialogs
                             // The list arrives as a JSON string in Parameters; a non-string value
                             // makes this cast throw on the UI thread.
                             OnUpDatePlatformDict((string)cmd.Parameters);
-                            this.gdPlatformCode.Visibility = Visibility.Visible;
+                            // 海外设备始终不显示平台搜索行
+                            this.gdPlatformCode.Visibility = (sender as SeltedexDevice)?.isOverseas == true ? Visibility.Collapsed : Visibility.Visible;
                         }
                         else
                         {
@@ -136,7 +137,7 @@ namespace DeviceConfigTool.UI.Dialogs
                         this.TabPassRule.Visibility = Visibility.Collapsed;
                         this.TabStandardHttp.Visibility = Visibility.Collapsed;
                     }
-                    // The platform list reply can make this row visible again.
+                    // The platform list reply leaves this row hidden for overseas devices.
                     this.gdPlatformCode.Visibility = Visibility.Collapsed;
                 }
                 else
@@ -371,7 +372,7 @@ namespace DeviceConfigTool.UI.Dialogs
         private void ExecuteBusinessLogic(string selectedKey, string vValue)
         {
             // Any type other than these four is ignored, so the selection fills the text box but
-            // switches no tab.
+            // switches no tab. 当前模式隐藏的页签也不切换、不加载。
             switch (vValue)
             {
                 case "MQTT":
@@ -381,14 +382,17 @@ namespace DeviceConfigTool.UI.Dialogs
                     FrameMQTT.Navigate(new StandardMQTTPage(selectedKey));
                     break;
                 case "MQTT2":
+                    if (this.Tab3rdMqtt.Visibility != Visibility.Visible) break;
                     this.MainTabControl.SelectedItem = this.Tab3rdMqtt;
                     Frame3rdMqtt.Navigate(new ThirdPartyMQTTPage(selectedKey));
                     break;
                 case "WS":
+                    if (this.TabWEBSOCKET.Visibility != Visibility.Visible) break;
                     this.MainTabControl.SelectedItem = this.TabWEBSOCKET;
                     FrameWS.Navigate(new StandardWebsocketPage(selectedKey));
                     break;
                 case "HTTP":
+                    if (this.TabStandardHttp.Visibility != Visibility.Visible) break;
                     this.MainTabControl.SelectedItem = this.TabStandardHttp;
                     FrameHTTP.Navigate(new StandardHTTPPage(selectedKey));
                     break;
