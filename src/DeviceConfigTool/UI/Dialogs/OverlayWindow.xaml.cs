@@ -264,6 +264,9 @@ namespace DeviceConfigTool.UI.Dialogs
             double leftX = lane.LeftTopX + (lane.LeftBottomX - lane.LeftTopX) * ((config.LeftY - lane.LeftTopY) / (lane.LeftBottomY - lane.LeftTopY));
             // 右侧点 X 按 RightY 在右车道线上插值
             double rightX = lane.RightTopX + (lane.RightBottomX - lane.RightTopX) * ((config.RightY - lane.RightTopY) / (lane.RightBottomY - lane.RightTopY));
+            // 车道线两端 Y 相同（水平）时无法插值，取上端点 X
+            if (double.IsNaN(leftX) || double.IsInfinity(leftX)) leftX = lane.LeftTopX;
+            if (double.IsNaN(rightX) || double.IsInfinity(rightX)) rightX = lane.RightTopX;
 
             // 左侧线 Y 取 LeftY 百分比
             // 右侧线 Y 取 RightY 百分比

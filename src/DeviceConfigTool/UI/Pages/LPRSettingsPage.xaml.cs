@@ -269,14 +269,17 @@ namespace DeviceConfigTool.UI.Pages
                 // The raw JSON is kept so that a region change can rebuild the country menu
                 // without querying the device again.
                 this._strOverseasSelectRegion = result.Message;
-                var items = JArray.Parse(result.Message);
-                var strPriorCountry = keyPriorCountry.Value;
                 try
                 {
+                    var items = JArray.Parse(result.Message);
+                    var strPriorCountry = keyPriorCountry.Value;
                     InitSelectRegionItem(items, strPriorCountry);
                 }
                 catch (Exception ex)
                 {
+                    // 区域数据无法解析时与读取失败一样隐藏两行，不留空的下拉框
+                    Row_selectRegionHandle.Visibility = Visibility.Collapsed;
+                    Row_seletCountryHandle.Visibility = Visibility.Collapsed;
                 }
             }
             else
@@ -325,7 +328,8 @@ namespace DeviceConfigTool.UI.Pages
 
                         if (full_countries.Contains(countryAlgName))
                         {
-                            if (flagSelectIndex == 0)
+                            // 第一个已选国家所在的区域为准（区域 0 也算）
+                            if (flagSelectIndex == 0 && lstSelectedCountries.Count == 0)
                                 flagSelectIndex = i;
                             // Selected countries are gathered from every region, while the menu
                             // below lists only the countries of the chosen region.

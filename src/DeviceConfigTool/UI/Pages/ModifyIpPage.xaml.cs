@@ -136,6 +136,8 @@ namespace DeviceConfigTool.UI.Pages
             // or text the user edited by hand. With a count of 1 this check always passes for a
             // valid start IP.
             if (!ValidateIpRange(startIp)) { MessageDlg.Show("批量IP地址超出IP段范围", false, MessageDlg.DialogType.Warning, false); return; }
+            // 多选模式的结束IP由起始IP和设备数量决定，手工改动的结束IP不采用
+            if (TxtEndIp.Visibility == Visibility.Visible) { CalculateEndIp(); endIp = TxtEndIp.Text.Trim(); }
 
             // 将输入值写入只读属性，供主窗口获取
             ResultStartIp = startIp;

@@ -54,6 +54,9 @@ namespace DeviceConfigTool.UI.Pages
 
         private void Application_NotifyCurrentDeviceChanged(SeltedexDevice oldDevice, SeltedexDevice newDevice)
         {
+            // 命令通知随当前设备转移，卸载时只需解除当前设备
+            if (oldDevice != null) oldDevice.NotifyCMDExcuted -= CurrentDevice_NotifyCMDExcuted;
+            if (newDevice != null) newDevice.NotifyCMDExcuted += CurrentDevice_NotifyCMDExcuted;
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
@@ -84,8 +87,8 @@ namespace DeviceConfigTool.UI.Pages
 
             if (app.m_currentDevice != null)
             {
-                // Only the device current at unload time is unsubscribed; if the current device
-                // changed while the dialog was open, the earlier device keeps its handler.
+                // Only the device current at unload time is subscribed; a device change while the
+                // dialog was open has already moved the handler to it.
                 app.m_currentDevice.NotifyCMDExcuted -= CurrentDevice_NotifyCMDExcuted;
             }
         }

@@ -135,7 +135,7 @@ namespace DeviceConfigTool.UI.UIControl
         {
             if (decimal.TryParse(Value, out decimal curr))
             {
-                decimal.TryParse(GetReflectProp(ParameterData, "Max") ?? "1.0", out decimal max);
+                decimal.TryParse(GetReflectProp(ParameterData, "Max") ?? "10.0", out decimal max);
                 decimal.TryParse(GetReflectProp(ParameterData, "Min") ?? "0.0", out decimal min);
                 
                 // Plus turns off at Max and minus at Min, so neither button can step past a bound.

@@ -115,8 +115,8 @@ namespace DeviceConfigTool.UI.UIControl
             EndHandleGrid.MouseLeftButtonDown += (s, e) => StartDrag_End(e);
             
             this.MouseMove += OnMouseMove;
-            // Mouse-up and lost capture both end a drag and raise the change event, even when no
-            // drag was in progress.
+            // Mouse-up and lost capture both end a drag and raise the change event, only while a
+            // drag is in progress.
             this.MouseLeftButtonUp += (s, e) => StopDrag();
             
             // 🔴 双重保险：如果鼠标捕获丢失（比如按了下方的按钮），强制结束拖拽
@@ -206,14 +206,16 @@ namespace DeviceConfigTool.UI.UIControl
         /// </summary>
         public void ManualStop()
         {
-            // Unlike mouse release, this raises the change event only while a drag is active.
+            // Like mouse release, this raises the change event only while a drag is active.
             if (_isDraggingStart || _isDraggingEnd || _isDraggingCenter) StopDrag();
         }
 
         private void StopDrag()
         {
             // Flags are cleared before capture is released, because the release raises
-            // LostMouseCapture, which calls this method again.
+            // LostMouseCapture, which calls this method again; that call returns here, so the
+            // change event is raised once per drag.
+            if (!IsDragging) return;
             _isDraggingStart = false;
             _isDraggingEnd = false;
             _isDraggingCenter = false;

@@ -32,6 +32,8 @@ namespace DeviceConfigTool.UI.UIControl
         {
             InitializeComponent();
             tcTagSelectControl.ItemsSource = TagSelectObs;
+            // 菜单关闭时，取消按钮的选中状态（只订阅一次）
+            cmAddMenu.Closed += (s, ev) => { btAddCountry.IsChecked = false; };
         }
 
         public void UpdateAddSelectMenu(List<TagSelectControlModel> allPossibleCountries)
@@ -192,9 +194,6 @@ namespace DeviceConfigTool.UI.UIControl
 
             // 3. 打开菜单
             cmAddMenu.IsOpen = true;
-
-            // 菜单关闭时，取消按钮的选中状态
-            cmAddMenu.Closed += (s, ev) => { btAddCountry.IsChecked = false; };
         }
 
         /// <summary>

@@ -180,7 +180,8 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
             }
             catch (Exception)
             {
-
+                // 数据不完整：告诉用户读取失败，列表只含出错前的项
+                ExecuteResultWindow.Show("执行失败", false);
             }
         }
 

@@ -30,6 +30,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
         private int _pageSize = 50;
         private int _totalPage = 1;
         private int _totalCount = 0;
+        private int _loadSeq = 0;   // 查询序号，只显示最后一次查询的结果
 
         private bool m_isExit = true;
 
@@ -119,6 +120,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
         private void LoadFixedCarsAsync(int pageIndex, string searchPlate = "")
         {
             _currentPage = pageIndex;
+            int seq = ++_loadSeq;
 
             Task.Run(() =>
             {
@@ -135,7 +137,9 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
                         // UI thread.
                         System.Windows.Application.Current.Dispatcher.Invoke(() =>
                         {
+                            if (seq != _loadSeq) return;
                             FixedCarList.Clear();
+                            _totalPage = 1;
                             UpdatePageDisplay(0);
                         });
                         return;
@@ -157,6 +161,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
 
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
+                        if (seq != _loadSeq) return;
                         FixedCarList.Clear();
 
                         if (rows != null)
