@@ -119,7 +119,9 @@ namespace DeviceConfigTool.UI.ViewModel
                     Console.WriteLine(mssg);
                     string[] parm = (string[])command.Parameters;
                     DevConStatus dev = Devices.FirstOrDefault(r => r.MACAddr == parm[0]);
-                    dev.CmdResMsg = mssg;
+                    // 结果到达前列表可能已重建，找不到行时不写
+                    if (dev != null)
+                        dev.CmdResMsg = mssg;
                 }), DispatcherPriority.Normal, cmd);
             }
             else if (cmd.CommandKey == "UploadIniFile" || cmd.CommandKey == "DownloadIniFile" || cmd.CommandKey == "Restore2Default" || cmd.CommandKey == "Restore2Facotry" || cmd.CommandKey == "RestartDevice"||cmd.CommandKey == "SaveParameterEx" || cmd.CommandKey == "SetTime")
@@ -130,13 +132,16 @@ namespace DeviceConfigTool.UI.ViewModel
                     string mssg = command.IsSuccess ? command.SuccessMessage : command.FailMessage;
                     string[] parm = (string[])command.Parameters;
                     DevConStatus dev = Devices.FirstOrDefault(r => r.MACAddr == parm[0]);
-                    dev.CmdResMsg = mssg;
+                    // 结果到达前列表可能已重建，找不到行时只更新管理器中的设备信息
+                    if (dev != null)
+                        dev.CmdResMsg = mssg;
                     // Only a factory restore renames the device. The row and the manager's
                     // DeviceInfo both get the unnamed label, so the name does not revert on the
                     // next search.
                     if (cmd.CommandKey == "Restore2Facotry")
                     {
-                        dev.DeviceName = App.GetResourceText("未命名");
+                        if (dev != null)
+                            dev.DeviceName = App.GetResourceText("未命名");
                         DeviceInfo info = m_Manager.OnlineDevices.FirstOrDefault(r => r.MACAddr == parm[0]);
                         if (info != null)
                         {
@@ -310,9 +315,10 @@ namespace DeviceConfigTool.UI.ViewModel
                 MessageDlg.Show("不支持批量操作国内国外设备");
                 return;
             }
-            // The first selected device decides whether the dialog asks for xlsx or csv. The
-            // CheckDevType call above keeps the selected devices within one family.
-            DeviceInfo devInfo = m_Manager.OnlineDevices.Find(d => d.MACAddr == selectedDevices.First().MACAddr);
+            // The first selected device that is online decides whether the dialog asks for xlsx or
+            // csv. The CheckDevType call above keeps the selected devices within one family and
+            // makes sure at least one of them is online.
+            DeviceInfo devInfo = selectedDevices.Select(s => m_Manager.OnlineDevices.Find(d => d.MACAddr == s.MACAddr)).First(d => d != null);
             OpenFileDialog dlg = new OpenFileDialog();
             if (devInfo.DeviceType=="O1S500AV08"|| devInfo.DeviceType=="O2S500V16") 
             {
@@ -523,6 +529,12 @@ namespace DeviceConfigTool.UI.ViewModel
                     i += 3;
                     utf8CharCount++;
                     continue;
+                }
+
+                // 读满缓冲区时末尾被截断的多字节字符不算非法，文件后面还有它的余下字节
+                if (buffer[i] >= 0xC0 && buffer[i] <= 0xEF && i + (buffer[i] >= 0xE0 ? 2 : 1) >= bytesRead && bytesRead == buffer.Length)
+                {
+                    break;
                 }
 
                 // 发现非法 UTF-8 编码字节序列
