@@ -197,6 +197,18 @@ namespace DeviceConfigTool.Tests
         }
 
         [Fact]
+        public void Jpeg_compress_param_with_a_null_slot_is_reported_accepted()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                ParameterKey low = device.Keys.Single(r => r.Path == "CamApp//JpegCompressRateLow");
+                ParameterKey size = device.Keys.Single(r => r.Path == "CamApp//JpegExpectSize");
+                // 槽位 0 为空：最大压缩率用默认的 80
+                Assert.True(Execute(device, new DeviceCommand() { CommandKey = SeltedexDevice.CMD_JPEGCOMPRESSPARAM, Parameters = new[] { null, low, size } }));
+            }
+        }
+
+        [Fact]
         public void Restart_and_restore_default_start_the_reboot_wait_and_restore_brings_back_the_defaults()
         {
             using (ParkingDevice device = AddDevice())

@@ -444,6 +444,8 @@ namespace DeviceConfigTool.SmartDevice
                             paraMinJpegCompressValue, int.Parse(pkJpags[2].Value));
                         foreach (ParameterKey paraKey in pkJpags)
                         {
+                            // 空槽位用的是默认值，没有键可提交或回退
+                            if (paraKey == null) continue;
                             if (!isOK)
                             {
                                 paraKey.Value = paraKey.OldValue;
