@@ -209,6 +209,17 @@ namespace DeviceConfigTool.Tests
         }
 
         [Fact]
+        public void Address_saved_without_the_IP_change_flag_leaves_the_device_IP_unchanged()
+        {
+            using (ParkingDevice device = AddDevice())
+            {
+                device.Keys.Single(r => r.Path == "System//TcpipCfg//CommIPAddr").Value = "127.0.0.2";
+                Assert.True(Execute(device, new DeviceCommand() { CommandKey = SeltedexDevice.CMD_SAVEPARAMETER, Parameters = 0 }));
+                Assert.Equal("127.0.0.1", device.IP);
+            }
+        }
+
+        [Fact]
         public void Restart_and_restore_default_start_the_reboot_wait_and_restore_brings_back_the_defaults()
         {
             using (ParkingDevice device = AddDevice())

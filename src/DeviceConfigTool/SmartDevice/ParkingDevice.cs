@@ -886,7 +886,7 @@ namespace DeviceConfigTool.SmartDevice
 						{ }
 						// First() throws when any of the three network keys is missing, and the
 						// catch block then reports the whole save as failed.
-						IP = Parameters.First(r=>r.Path == "System//TcpipCfg//CommIPAddr").Value;
+						var ip = Parameters.First(r=>r.Path == "System//TcpipCfg//CommIPAddr").Value;
 						var mask = Parameters.First(r=>r.Path == "System//TcpipCfg//CommMask").Value;
 						var gateway = Parameters.First(r=>r.Path == "System//TcpipCfg//CommGateway").Value;
 						// The flag is true if any one of address, mask or gateway was edited.
@@ -896,7 +896,7 @@ namespace DeviceConfigTool.SmartDevice
 						// non-int parameter throws at this cast.
 						if((int)dcCommand.Parameters == 1 && tcpChanged)//修改IP地址需要重启				
 						{
-							isOK = ISDKDevice.SetIPInfo(m_DeviceHandle,IP, mask, gateway, "0.0.0.0");
+							isOK = ISDKDevice.SetIPInfo(m_DeviceHandle,ip, mask, gateway, "0.0.0.0");
 							if(!isOK)
 							{
 								// On refusal all three network keys return to their old values
@@ -904,6 +904,11 @@ namespace DeviceConfigTool.SmartDevice
 								Parameters.First(r=>r.Path == "System//TcpipCfg//CommIPAddr").UndoToOld();
 								Parameters.First(r=>r.Path == "System//TcpipCfg//CommMask").UndoToOld();
 								Parameters.First(r=>r.Path == "System//TcpipCfg//CommGateway").UndoToOld();
+							}
+							else
+							{
+								// 相机接受了新地址，之后的命令才发往新地址
+								IP = ip;
 							}
 							dcCommand.SuccessMessage = "保存参数、修改IP修改完成。";
 							dcCommand.FailMessage = "保存参数、修改IP失败。";
