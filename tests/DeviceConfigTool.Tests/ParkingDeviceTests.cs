@@ -104,6 +104,25 @@ namespace DeviceConfigTool.Tests
             }
         }
 
+        /// <summary>
+        /// 不经相机：把一条结果放进结果队列，由结果处理直接处理
+        /// </summary>
+        private class ResultProbe : ParkingDevice
+        {
+            public ResultProbe() : base("127.0.0.1")
+            {
+                SavePath = Path.Combine(Path.GetTempPath(), "ParkingDeviceTests_" + Guid.NewGuid().ToString("N"));
+                PlateDataFile.FilePath = ResultSavePath;
+            }
+
+            public void Process(string appendInfo, byte[] picture)
+            {
+                ResultDataQueque.Add(new ResultData() { pcPlateNo = StandInFixture.Plate, pcAppendInfo = appendInfo,
+                    dw64TimeMS = (ulong)DateTimeOffset.Now.ToUnixTimeMilliseconds(), pLastSnapshot = new ResultImage() { pbData = picture } });
+                ProcessResultData(this);
+            }
+        }
+
         [Fact]
         public void Connected_device_reaches_status_connected_with_its_parameters_read()
         {
@@ -269,6 +288,24 @@ namespace DeviceConfigTool.Tests
                 string plateNo = device.isOverseas ? StandInFixture.Plate : StandInFixture.Plate.Substring(1);
                 Assert.Contains(Directory.GetFiles(device.ResultSavePath, "*.txt", SearchOption.AllDirectories),
                     file => File.ReadAllText(file).Trim() == plateNo);
+            }
+        }
+
+        [Fact]
+        public void Result_with_malformed_text_or_no_plate_name_node_is_saved_with_its_plate_number()
+        {
+            foreach (string attach in new[] { "<HvcResultDoc>", "<HvcResultDoc><ResultSet><Result/></ResultSet></HvcResultDoc>" })
+            {
+                using (ResultProbe device = new ResultProbe())
+                {
+                    device.Process(attach, m_Fixture.Picture);
+                    using (DeviceResultDB db = new DeviceResultDB(device.ResultSavePath))
+                    {
+                        DeviceManageDataSet.PlateResultRow row = db.QueryPlateResult("", "", "", "", "", "", null, null).Single();
+                        Assert.Equal(StandInFixture.Plate, row.PlateName);
+                        Assert.True(File.Exists(row.LastSnapshot));
+                    }
+                }
             }
         }
 

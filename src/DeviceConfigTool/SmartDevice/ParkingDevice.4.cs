@@ -48,6 +48,8 @@ namespace DeviceConfigTool.SmartDevice
             m_tmpPlateResult.DeviceID = IDValue.GetValueOrDefault();
             m_tmpPlateResult.AddDate = tmpDate;
             m_tmpPlateResult.Attach = tempResultData.pcAppendInfo;
+            // 附加信息里没有车牌节点或解析失败时用结果自带的车牌号，保存图片时要读车牌名
+            m_tmpPlateResult.PlateName = tempResultData.pcPlateNo;
 
             //实时，历史，事件
             RESULTTYPE resultType = (RESULTTYPE)tempResultData.dwResultType;
@@ -92,7 +94,7 @@ namespace DeviceConfigTool.SmartDevice
                 // LoadXml does not reject the text.
                 doc.LoadXml(tempResultData.pcAppendInfo.Trim().Trim(new char[1]));
                 // Only children of HvcResultDoc/ResultSet/Result are read; if that node is absent
-                // this throws, the empty catch swallows it, and the row keeps only the fields set
+                // this throws, the catch logs it, and the row keeps only the fields set
                 // before parsing.
                 var listResult = doc.SelectSingleNode("//HvcResultDoc//ResultSet//Result").ChildNodes;
                 foreach (System.Xml.XmlNode item in listResult)
@@ -173,9 +175,9 @@ namespace DeviceConfigTool.SmartDevice
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogToolsEx.Error2File(LOGFILE, "ProcessResultData 附加信息解析失败:CarID={0} Exception={1}", tempResultData.dwCarID, ex);
             }
             
             //显示实时识别
