@@ -47,6 +47,11 @@ namespace DeviceConfigTool
             app.CurrentDeviceChanged += Application_NotifyCurrentDeviceChanged;
             app.DeviceStatusChanged += Application_NotifyDevStatus;
             app.CurrentLanguageChanged += Application_ChangeLanguage;
+            // 卸载时解除的当前设备命令结果事件，再次加载时重新挂上
+            if (app.m_currentDevice != null)
+            {
+                app.m_currentDevice.NotifyCMDExcuted += CurrentDevice_NotifyCMDExcuted;
+            }
 
             // Disabled until a device connects and its parameters are refreshed.
             DevSettingPanel.IsEnabled = false;
@@ -63,6 +68,10 @@ namespace DeviceConfigTool
             app.CurrentDeviceChanged -= Application_NotifyCurrentDeviceChanged;
             app.DeviceStatusChanged -= Application_NotifyDevStatus;
             app.CurrentLanguageChanged -= Application_ChangeLanguage;
+            if (app.m_currentDevice != null)
+            {
+                app.m_currentDevice.NotifyCMDExcuted -= CurrentDevice_NotifyCMDExcuted;
+            }
         }
 
         private void Application_NotifyCurrentDeviceChanged(SeltedexDevice oldDevice, SeltedexDevice newDevice)
@@ -191,6 +200,11 @@ namespace DeviceConfigTool
                             // and RefreshParameter succeeds.
                             UpdateParameterPanelEnabled(false);
                         }
+                        else
+                        {
+                            // 复位失败不会重连，恢复默认后留着的等待遮罩在此隐藏
+                            HideWait();
+                        }
                     }, System.Windows.Threading.DispatcherPriority.Normal, cmd);
                     break;
                 case "RefreshParameter":
@@ -212,6 +226,8 @@ namespace DeviceConfigTool
                         }
                         else
                         {
+                            // 刷新失败也隐藏等待遮罩，否则窗口一直被挡住
+                            HideWait();
                             UpdateParameterPanelEnabled(false);
                         }
                     }, System.Windows.Threading.DispatcherPriority.Normal, cmd);
