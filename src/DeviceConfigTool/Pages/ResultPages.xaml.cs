@@ -246,7 +246,7 @@ namespace DeviceConfigTool.Pages
                     // 2. 排序并限制最多 50000 条
                     var sortedList = tempResults
                         .OrderBy(x => x.AddDate)       // 按时间升序 (旧 -> 新)
-                        .Take(50000)
+                        .TakeLast(50000)               // 保留最新的：游标已在最新时间，丢掉的以后不会再补
                         .ToList();
 
                     // 切回 UI 线程进行批量赋值
@@ -280,8 +280,9 @@ namespace DeviceConfigTool.Pages
             }
             catch (Exception ex)
             {
-                // Errors are only written to the console. The list stays as ClearLst left it.
+                // The list stays as ClearLst left it, so the user is told the load failed.
                 Console.WriteLine("InitParameter Exception: {0}", ex.Message);
+                ExecuteResultWindow.Show(ex.Message, false);
             }
         }
 
