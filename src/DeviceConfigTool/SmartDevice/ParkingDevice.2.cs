@@ -12,8 +12,8 @@ namespace DeviceConfigTool.SmartDevice
         /// Reads every setting the device reports and copies it into the matching Parameters
         /// entries. Each section has its own try/catch, so one failed SDK call only skips the rest
         /// of that section. The later sections still run and the save at the end still happens. The
-        /// returned ResultInfo is always built with true. Section errors show up only in
-        /// NotifyResult and the log, not in the return value.
+        /// returned ResultInfo is built with true unless the final save throws. Section errors show up
+        /// only in NotifyResult and the log, not in the return value.
         /// </summary>
         private ResultInfo RefreshDeviceInfo()
         {
@@ -662,7 +662,7 @@ namespace DeviceConfigTool.SmartDevice
                 // The values already copied into Parameters stay in memory even though the save
                 // stopped.
                 NotifyResult = string.Format("获取设备参数 异常:{0}", ex.Message);
-                result = new ResultInfo(true, NotifyResult);
+                result = new ResultInfo(false, NotifyResult);
                 LogToolsEx.Error2File(LOGFILE, "RefreshDeviceInfo:" + result.Message);
             }
             return result;

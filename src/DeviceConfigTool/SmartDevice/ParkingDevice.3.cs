@@ -465,7 +465,7 @@ namespace DeviceConfigTool.SmartDevice
             if (dwImageType == IMAGETYPE.TYPE_JPEG_NORMAL || dwImageType == IMAGETYPE.TYPE_JPEG_LPR)
             {
                 //测试MJPEG流帧率
-                this.m_MJPEGframecount++;
+                System.Threading.Interlocked.Increment(ref this.m_MJPEGframecount);
             }
             return 0;
         }
@@ -482,8 +482,8 @@ namespace DeviceConfigTool.SmartDevice
             {
                 // MJPEGFPS becomes the number of frames counted since the last tick. It is a
                 // per-second rate only if the timer interval is one second.
-                this.MJPEGFPS = this.m_MJPEGframecount;
-                this.m_MJPEGframecount = 0;
+                // 读数与清零一步完成，设备线程在两者之间的计数不丢
+                this.MJPEGFPS = System.Threading.Interlocked.Exchange(ref this.m_MJPEGframecount, 0);
             }
         }
     }
