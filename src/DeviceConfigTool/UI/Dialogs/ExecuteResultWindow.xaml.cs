@@ -163,7 +163,9 @@ namespace DeviceConfigTool.UI.Dialogs
                 _hiding = true;
                 hideAnim.Completed += (s, e) =>
                 {
+                    // 取消过的隐藏留下的处理者不再关闭；只关闭一次
                     if (!_hiding) return;
+                    _hiding = false;
                     Close();
                     _currentInstance = null;
                 };
