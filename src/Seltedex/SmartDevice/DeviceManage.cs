@@ -121,7 +121,7 @@ namespace Seltedex.SmartDevice
                     cmd.IsSuccess = ProcessCommand(cmd);
                     if (NotifyCMDExcuted != null)
                     {
-                        NotifyCMDExcuted(cmd, cmd.IsSuccess);
+                        NotifyCMDExcuted?.Invoke(cmd, cmd.IsSuccess);
                     }
                 }
                 else if ((DateTime.Now - lastSearch).TotalSeconds >= BroadcastInterval)
@@ -249,7 +249,7 @@ namespace Seltedex.SmartDevice
             {
                 if (OnlineDeviceInfoChanged != null)
                 {
-                    OnlineDeviceInfoChanged(info);
+                    OnlineDeviceInfoChanged?.Invoke(info);
                 }
             }
             return true;
