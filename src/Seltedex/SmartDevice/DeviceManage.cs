@@ -119,10 +119,7 @@ namespace Seltedex.SmartDevice
                 if (m_Commands.TryTake(out cmd, 100))
                 {
                     cmd.IsSuccess = ProcessCommand(cmd);
-                    if (NotifyCMDExcuted != null)
-                    {
-                        NotifyCMDExcuted?.Invoke(cmd, cmd.IsSuccess);
-                    }
+                    NotifyCMDExcuted?.Invoke(cmd, cmd.IsSuccess);
                 }
                 else if ((DateTime.Now - lastSearch).TotalSeconds >= BroadcastInterval)
                 {
@@ -247,10 +244,7 @@ namespace Seltedex.SmartDevice
             }
             foreach (DeviceInfo info in changed)
             {
-                if (OnlineDeviceInfoChanged != null)
-                {
-                    OnlineDeviceInfoChanged?.Invoke(info);
-                }
+                OnlineDeviceInfoChanged?.Invoke(info);
             }
             return true;
         }
