@@ -380,18 +380,16 @@ namespace DBAccess
                         Boolean IsSuccess = false;
                         if (!String.IsNullOrEmpty(ResultStatus))
                         {
-                            String CommandString = String.Format("UPDATE PlateResult SET ResultStatus='{0}' WHERE DeviceResultID = {1}",EscapeSql(ResultStatus),
+                            cmd.CommandText = String.Format("UPDATE PlateResult SET ResultStatus='{0}' WHERE DeviceResultID = {1}",EscapeSql(ResultStatus),
                                 DeviceResultID );
-                            cmd.CommandText = CommandString;
                             IsSuccess = cmd.ExecuteNonQuery() == 1;
                         }
                         if(!IsSuccess)
                         {
                             return false;
                         }
-                        String CommandString2 = String.Format("UPDATE PlateResult SET ResultMark='{0}' WHERE DeviceResultID = {1}", EscapeSql(ResultMark),
+                        cmd.CommandText = String.Format("UPDATE PlateResult SET ResultMark='{0}' WHERE DeviceResultID = {1}", EscapeSql(ResultMark),
                                 DeviceResultID);
-                        cmd.CommandText = CommandString2;
                         IsSuccess = cmd.ExecuteNonQuery() == 1;
 
                         return IsSuccess;
