@@ -2437,9 +2437,9 @@ namespace Seltedex.SmartDevice
             try
             {
 
-                List<string> list = new List<string>();
+                List<string> ignored = new List<string>();
                 int keycount = 0;
-                int error = 0;
+                int assignedCount = 0;
                 using (StreamReader fileread = new System.IO.StreamReader(fileName))
                 {
                     string line;
@@ -2461,10 +2461,10 @@ namespace Seltedex.SmartDevice
                                 if (!line.Contains("NetWork") && !line.Contains("BasicInfo") && !line.Contains("TcpipCfg") && !line.Contains("System"))
                                 {
                                     line = line.Replace("\\", "//");
-                                    string[] a = line.Trim(new char[] { '[', ']' }).Split(new string[] { "//" }, StringSplitOptions.RemoveEmptyEntries);
-                                    for (int i = 0; i < a.Length; i++)
+                                    string[] sectionNames = line.Trim(new char[] { '[', ']' }).Split(new string[] { "//" }, StringSplitOptions.RemoveEmptyEntries);
+                                    for (int i = 0; i < sectionNames.Length; i++)
                                     {
-                                        string sname = a[i];
+                                        string sname = sectionNames[i];
                                         if (i == 0)
                                         {
                                             // The first path part must be a root section. Each
@@ -2496,7 +2496,7 @@ namespace Seltedex.SmartDevice
                             int position = line.IndexOf("=");
                             if (position == -1)
                             {
-                                list.Add(line + "--无效Key");
+                                ignored.Add(line + "--无效Key");
                             }
                             else
                             {
@@ -2513,7 +2513,7 @@ namespace Seltedex.SmartDevice
                                 }
                                 if (section == null)
                                 {
-                                    list.Add(content[0] + "--忽略Section");
+                                    ignored.Add(content[0] + "--忽略Section");
                                 }
                                 else
                                 {
@@ -2544,7 +2544,7 @@ namespace Seltedex.SmartDevice
                                     }
                                     catch
                                     {
-                                        list.Add(name + "--无效Key值");
+                                        ignored.Add(name + "--无效Key值");
                                         continue;
                                     }
 
@@ -2552,14 +2552,14 @@ namespace Seltedex.SmartDevice
                                     ParameterKey key = section.KeySet.FirstOrDefault(r => r.Name == name);
                                     if (key == null)
                                     {
-                                        list.Add(name + "--无效Key名称");
+                                        ignored.Add(name + "--无效Key名称");
                                         continue;
                                     }
                                     // Keys below the requested rank, and keys marked read-only,
                                     // are not changed.
                                     if (key.Rank < rank || key.ReadOnly)
                                     {
-                                        list.Add(name + "--只读Key值");
+                                        ignored.Add(name + "--只读Key值");
                                         continue;
                                     }
                                     try
@@ -2567,13 +2567,12 @@ namespace Seltedex.SmartDevice
                                         // The ParameterKey setter may reject a value by throwing.
                                         // That key is then listed and skipped.
                                         key.Value = value.Trim();
-                                        // Despite the name, this counts the keys that were
-                                        // assigned successfully.
-                                        error++;
+                                        // Counts the keys that were assigned successfully.
+                                        assignedCount++;
                                     }
                                     catch
                                     {
-                                        list.Add(name + "--Key值无效");
+                                        ignored.Add(name + "--Key值无效");
                                         continue;
                                     }
 
@@ -2584,13 +2583,13 @@ namespace Seltedex.SmartDevice
                     }
                     fileread.Close();
                 }
-                if (error > 0)
+                if (assignedCount > 0)
                 {
                     string info = "上传设备参数完成!";
 
-                    if (list.Count > 0)
+                    if (ignored.Count > 0)
                     {
-                        string item = string.Join(" | ", list.ToArray());
+                        string item = string.Join(" | ", ignored.ToArray());
                         LogToolsEx.Info2File("SmartDevice", "UpLoadIniFile:IP={0} Ignore Param={1}", IPValue, item);
                     }
                     return new ResultInfo(true, info);
