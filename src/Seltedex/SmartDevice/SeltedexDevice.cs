@@ -2744,18 +2744,18 @@ namespace Seltedex.SmartDevice
                         switch (node.Name.ToUpper())
                         {
                             case "VALUE":
-                                key.Type = (node.Attributes["type"].Value.Trim());
+                                key.Type = node.Attributes["type"].Value.Trim();
                                 try
                                 {
                                     if (key.Type == "STR")
                                     {
                                         // In STR values, "{0D0A}" stands for a line break.
                                         // ParameterToXML writes it back the same way.
-                                        key.Value = (node.InnerText.Trim().Replace("{0D0A}", System.Environment.NewLine));
+                                        key.Value = node.InnerText.Trim().Replace("{0D0A}", System.Environment.NewLine);
                                     }
                                     else
                                     {
-                                        key.Value = (node.InnerText.Trim());
+                                        key.Value = node.InnerText.Trim();
                                     }
                                 }
                                 catch
@@ -2772,19 +2772,19 @@ namespace Seltedex.SmartDevice
                                 }
                                 break;
                             case "DEFAULT":
-                                key.Default = (node.InnerText.Trim());
+                                key.Default = node.InnerText.Trim();
                                 break;
                             case "MIN":
-                                key.Min = (node.InnerText.Trim());
+                                key.Min = node.InnerText.Trim();
                                 break;
                             case "MAX":
-                                key.Max = (node.InnerText.Trim());
+                                key.Max = node.InnerText.Trim();
                                 break;
                             case "CHNAME":
-                                key.CHName = (node.InnerText.Trim());
+                                key.CHName = node.InnerText.Trim();
                                 break;
                             case "COMMENT":
-                                key.Comment = (node.InnerText.Trim());
+                                key.Comment = node.InnerText.Trim();
                                 break;
                             case "ENUM":
                                 // The enum text has the form "0:Off;1:On". Items whose number does
@@ -2808,7 +2808,7 @@ namespace Seltedex.SmartDevice
                             case "RANK":
                                 if (int.TryParse(node.InnerText, out i))
                                 {
-                                    key.Rank = (i);
+                                    key.Rank = i;
                                 }
                                 break;
                         }
@@ -2891,7 +2891,7 @@ namespace Seltedex.SmartDevice
                     subnode = xmlDoc.CreateElement("CHNAME");
                     subnode.IsEmpty = false;
                     subnode.SetAttribute("type", "STR");
-                    subnode.InnerText = (key.CHName);
+                    subnode.InnerText = key.CHName;
                     kenode.AppendChild(subnode);
                 }
                 if (key.Comment != null)
