@@ -2437,9 +2437,9 @@ namespace Seltedex.SmartDevice
             try
             {
 
-                List<string> list = new List<string>();
+                List<string> ignored = new List<string>();
                 int keycount = 0;
-                int error = 0;
+                int assignedCount = 0;
                 using (StreamReader fileread = new System.IO.StreamReader(fileName))
                 {
                     string line;
@@ -2461,10 +2461,10 @@ namespace Seltedex.SmartDevice
                                 if (!line.Contains("NetWork") && !line.Contains("BasicInfo") && !line.Contains("TcpipCfg") && !line.Contains("System"))
                                 {
                                     line = line.Replace("\\", "//");
-                                    string[] a = line.Trim(new char[] { '[', ']' }).Split(new string[] { "//" }, StringSplitOptions.RemoveEmptyEntries);
-                                    for (int i = 0; i < a.Length; i++)
+                                    string[] sectionNames = line.Trim(new char[] { '[', ']' }).Split(new string[] { "//" }, StringSplitOptions.RemoveEmptyEntries);
+                                    for (int i = 0; i < sectionNames.Length; i++)
                                     {
-                                        string sname = a[i];
+                                        string sname = sectionNames[i];
                                         if (i == 0)
                                         {
                                             // The first path part must be a root section. Each
@@ -2496,7 +2496,7 @@ namespace Seltedex.SmartDevice
                             int position = line.IndexOf("=");
                             if (position == -1)
                             {
-                                list.Add(line + "--无效Key");
+                                ignored.Add(line + "--无效Key");
                             }
                             else
                             {
@@ -2513,7 +2513,7 @@ namespace Seltedex.SmartDevice
                                 }
                                 if (section == null)
                                 {
-                                    list.Add(content[0] + "--忽略Section");
+                                    ignored.Add(content[0] + "--忽略Section");
                                 }
                                 else
                                 {
@@ -2544,7 +2544,7 @@ namespace Seltedex.SmartDevice
                                     }
                                     catch
                                     {
-                                        list.Add(name + "--无效Key值");
+                                        ignored.Add(name + "--无效Key值");
                                         continue;
                                     }
 
@@ -2552,14 +2552,14 @@ namespace Seltedex.SmartDevice
                                     ParameterKey key = section.KeySet.FirstOrDefault(r => r.Name == name);
                                     if (key == null)
                                     {
-                                        list.Add(name + "--无效Key名称");
+                                        ignored.Add(name + "--无效Key名称");
                                         continue;
                                     }
                                     // Keys below the requested rank, and keys marked read-only,
                                     // are not changed.
                                     if (key.Rank < rank || key.ReadOnly)
                                     {
-                                        list.Add(name + "--只读Key值");
+                                        ignored.Add(name + "--只读Key值");
                                         continue;
                                     }
                                     try
@@ -2567,13 +2567,12 @@ namespace Seltedex.SmartDevice
                                         // The ParameterKey setter may reject a value by throwing.
                                         // That key is then listed and skipped.
                                         key.Value = value.Trim();
-                                        // Despite the name, this counts the keys that were
-                                        // assigned successfully.
-                                        error++;
+                                        // Counts the keys that were assigned successfully.
+                                        assignedCount++;
                                     }
                                     catch
                                     {
-                                        list.Add(name + "--Key值无效");
+                                        ignored.Add(name + "--Key值无效");
                                         continue;
                                     }
 
@@ -2584,13 +2583,13 @@ namespace Seltedex.SmartDevice
                     }
                     fileread.Close();
                 }
-                if (error > 0)
+                if (assignedCount > 0)
                 {
                     string info = "上传设备参数完成!";
 
-                    if (list.Count > 0)
+                    if (ignored.Count > 0)
                     {
-                        string item = string.Join(" | ", list.ToArray());
+                        string item = string.Join(" | ", ignored.ToArray());
                         LogToolsEx.Info2File("SmartDevice", "UpLoadIniFile:IP={0} Ignore Param={1}", IPValue, item);
                     }
                     return new ResultInfo(true, info);
@@ -2745,18 +2744,18 @@ namespace Seltedex.SmartDevice
                         switch (node.Name.ToUpper())
                         {
                             case "VALUE":
-                                key.Type = (node.Attributes["type"].Value.Trim());
+                                key.Type = node.Attributes["type"].Value.Trim();
                                 try
                                 {
                                     if (key.Type == "STR")
                                     {
                                         // In STR values, "{0D0A}" stands for a line break.
                                         // ParameterToXML writes it back the same way.
-                                        key.Value = (node.InnerText.Trim().Replace("{0D0A}", System.Environment.NewLine));
+                                        key.Value = node.InnerText.Trim().Replace("{0D0A}", System.Environment.NewLine);
                                     }
                                     else
                                     {
-                                        key.Value = (node.InnerText.Trim());
+                                        key.Value = node.InnerText.Trim();
                                     }
                                 }
                                 catch
@@ -2773,19 +2772,19 @@ namespace Seltedex.SmartDevice
                                 }
                                 break;
                             case "DEFAULT":
-                                key.Default = (node.InnerText.Trim());
+                                key.Default = node.InnerText.Trim();
                                 break;
                             case "MIN":
-                                key.Min = (node.InnerText.Trim());
+                                key.Min = node.InnerText.Trim();
                                 break;
                             case "MAX":
-                                key.Max = (node.InnerText.Trim());
+                                key.Max = node.InnerText.Trim();
                                 break;
                             case "CHNAME":
-                                key.CHName = (node.InnerText.Trim());
+                                key.CHName = node.InnerText.Trim();
                                 break;
                             case "COMMENT":
-                                key.Comment = (node.InnerText.Trim());
+                                key.Comment = node.InnerText.Trim();
                                 break;
                             case "ENUM":
                                 // The enum text has the form "0:Off;1:On". Items whose number does
@@ -2809,7 +2808,7 @@ namespace Seltedex.SmartDevice
                             case "RANK":
                                 if (int.TryParse(node.InnerText, out i))
                                 {
-                                    key.Rank = (i);
+                                    key.Rank = i;
                                 }
                                 break;
                         }
@@ -2892,7 +2891,7 @@ namespace Seltedex.SmartDevice
                     subnode = xmlDoc.CreateElement("CHNAME");
                     subnode.IsEmpty = false;
                     subnode.SetAttribute("type", "STR");
-                    subnode.InnerText = (key.CHName);
+                    subnode.InnerText = key.CHName;
                     kenode.AppendChild(subnode);
                 }
                 if (key.Comment != null)
