@@ -520,14 +520,14 @@ namespace PlateResultFile
       // 20240101120530_00000042.
       if (filename == null || string.IsNullOrEmpty(filename))
         return TimeStamp.ToString("yyyyMMddHHmmss_") + CardID.ToString("D8");
-      string[] strArray = filename.Split(new string[1]
+      string[] parts = filename.Split(new string[1]
       {
         "${"
       }, StringSplitOptions.None);
       // A template without "${" is used literally, so every result of that kind gets the same name
       // and overwrites the previous file.
-      if (strArray.Length < 2)
-        return strArray[0];
+      if (parts.Length < 2)
+        return parts[0];
       // Only the free-text fields are sanitised; time parts and numbers cannot hold invalid
       // file-name characters.
       PlateColor = PlateFile.ToFileNamePart(PlateColor);
@@ -536,154 +536,154 @@ namespace PlateResultFile
       Device = PlateFile.ToFileNamePart(Device);
       Way = PlateFile.ToFileNamePart(Way);
       Peccancy = PlateFile.ToFileNamePart(Peccancy);
-      string str1 = strArray[0];
-      for (int index = 1; index < strArray.Length; ++index)
+      string name = parts[0];
+      for (int index = 1; index < parts.Length; ++index)
       {
-        string str2 = strArray[index];
+        string part = parts[index];
         // Each piece after "${" must contain '}'; if it does not, IndexOf gives -1 and Substring
         // throws.
-        int num = str2.IndexOf('}');
-        string str3 = str2.Substring(0, num).Trim();
+        int closeIndex = part.IndexOf('}');
+        string tag = part.Substring(0, closeIndex).Trim();
         // Tags are matched case-insensitively. An unknown tag drops both the tag and the text
         // after it up to the next "${".
-        switch (str3.ToUpper())
+        switch (tag.ToUpper())
         {
           case "YEAR":
             // Text after the closing brace is kept. For example, "${Year}_" with year 2024 adds
             // "2024_".
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("yyyy") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("yyyy") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("yyyy");
+            name += TimeStamp.ToString("yyyy");
             continue;
           case "MONTH":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("MM") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("MM") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("MM");
+            name += TimeStamp.ToString("MM");
             continue;
           case "DAY":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("dd") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("dd") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("dd");
+            name += TimeStamp.ToString("dd");
             continue;
           case "HOUR":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("HH") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("HH") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("HH");
+            name += TimeStamp.ToString("HH");
             continue;
           case "MINUTE":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("mm") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("mm") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("mm");
+            name += TimeStamp.ToString("mm");
             continue;
           case "SECOND":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("ss") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("ss") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("ss");
+            name += TimeStamp.ToString("ss");
             continue;
           case "MILLISECOND":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("fff") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("fff") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("fff");
+            name += TimeStamp.ToString("fff");
             continue;
           case "CARDID":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + CardID.ToString("D8") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + CardID.ToString("D8") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += CardID.ToString("D8");
+            name += CardID.ToString("D8");
             continue;
           case "PLATECOLOR":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + PlateColor + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + PlateColor + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += PlateColor;
+            name += PlateColor;
             continue;
           case "PLATENAME":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + PlateName + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + PlateName + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += PlateName;
+            name += PlateName;
             continue;
           case "PECCANCY":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + Peccancy + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + Peccancy + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += Peccancy;
+            name += Peccancy;
             continue;
           case "IMAGENO":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
               // ImageNo -1 means "no image number" and adds nothing.
-              str1 += (ImageNo == -1 ? "" : ImageNo.ToString()) + str2.Substring(num + 1, str2.Length - num - 1);
+              name += (ImageNo == -1 ? "" : ImageNo.ToString()) + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += ImageNo == -1 ? "" : ImageNo.ToString();
+            name += ImageNo == -1 ? "" : ImageNo.ToString();
             continue;
           case "SPEED":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + Speed.ToString() + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + Speed.ToString() + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += Speed.ToString();
+            name += Speed.ToString();
             continue;
           case "IP":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + IP + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + IP + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += IP;
+            name += IP;
             continue;
           case "DEVICE":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + Device + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + Device + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += Device;
+            name += Device;
             continue;
           case "WAY":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + Way + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + Way + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += Way;
+            name += Way;
             continue;
           default:
             continue;
         }
       }
-      return str1;
+      return name;
     }
 
     /// <summary>
