@@ -176,10 +176,10 @@ namespace PlateResultFile
         this.m_currentDir = path;
       }
       // ImgType is shifted down by one, so the first enum kind is numbered 0 in ${ImageNo}.
-      string str1 = this.BuildFileName(this.m_BigImgFile, CardID, TimeStamp, PlateColor, PleteName, (int) (uint) (ImgType - 1), Speed, ip, device, way, Peccancy) + ".jpg";
+      string fileName = this.BuildFileName(this.m_BigImgFile, CardID, TimeStamp, PlateColor, PleteName, (int) (uint) (ImgType - 1), Speed, ip, device, way, Peccancy) + ".jpg";
       // A channel of -1 means no per-channel subfolder.
-      string path2 = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), str1) : Path.Combine(this.m_currentDir, str1);
-      string str2 = path2;
+      string imagePath = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), fileName) : Path.Combine(this.m_currentDir, fileName);
+      string str2 = imagePath;
       try
       {
         FileStream output = new FileStream(str2, FileMode.Create, FileAccess.Write, FileShare.None);
@@ -201,7 +201,7 @@ namespace PlateResultFile
         DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save BigImage To File Fail:FileName={0} ImageTime={1} Error={2}", (object) str2, (object) TimeStamp, (object) ex);
         return (string) null;
       }
-      return path2;
+      return imagePath;
     }
 
     public string SaveSmallImage(
@@ -245,11 +245,11 @@ namespace PlateResultFile
         this.m_currentDir = path;
       }
       // -1 makes ${ImageNo} expand to an empty string.
-      string str1 = this.BuildFileName(this.m_SmallImgFile, CardID, TimeStamp, PlateColor, PleteName, -1, Speed, ip, device, way, Peccancy) + ".bmp";
-      string path2 = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), str1) : Path.Combine(this.m_currentDir, str1);
+      string fileName = this.BuildFileName(this.m_SmallImgFile, CardID, TimeStamp, PlateColor, PleteName, -1, Speed, ip, device, way, Peccancy) + ".bmp";
+      string imagePath = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), fileName) : Path.Combine(this.m_currentDir, fileName);
       try
       {
-        FileStream output = new FileStream(path2, FileMode.Create, FileAccess.Write, FileShare.None);
+        FileStream output = new FileStream(imagePath, FileMode.Create, FileAccess.Write, FileShare.None);
         BinaryWriter binaryWriter = new BinaryWriter((Stream) output);
         try
         {
@@ -262,11 +262,11 @@ namespace PlateResultFile
           binaryWriter.Dispose();
           output.Dispose();
         }
-        return path2;
+        return imagePath;
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save Small Iamge To File Fail:FileName={0} ImageTime={1} Error={2}", (object) path2, (object) TimeStamp, (object) ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save Small Iamge To File Fail:FileName={0} ImageTime={1} Error={2}", (object) imagePath, (object) TimeStamp, (object) ex);
         return (string) null;
       }
     }
@@ -373,113 +373,113 @@ namespace PlateResultFile
         }
         this.m_currentDir = path;
       }
-      string path1_1 = "";
+      string filePath = "";
       try
       {
-        path1_1 = this.BuildFileName(this.m_AttachFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".inf";
-        path1_1 = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), path1_1) : Path.Combine(this.m_currentDir, path1_1);
-        string[] strArray = PlateFile.ParseAppendInfo(AppendInfo);
-        StreamWriter streamWriter1 = new StreamWriter(path1_1, false, System.Text.Encoding.UTF8);
+        filePath = this.BuildFileName(this.m_AttachFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".inf";
+        filePath = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), filePath) : Path.Combine(this.m_currentDir, filePath);
+        string[] appendLines = PlateFile.ParseAppendInfo(AppendInfo);
+        StreamWriter infoWriter = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
         try
         {
-          foreach (string str in strArray)
-            streamWriter1.WriteLine(str.Trim().Trim(new char[1]));
+          foreach (string line in appendLines)
+            infoWriter.WriteLine(line.Trim().Trim(new char[1]));
           // The result type is always the last line of the .inf file.
-          streamWriter1.WriteLine(string.Format("{0}{1}", (object) "结果类型:", (object) ResultType));
+          infoWriter.WriteLine(string.Format("{0}{1}", (object) "结果类型:", (object) ResultType));
         }
         finally
         {
-          streamWriter1.Close();
-          streamWriter1.Dispose();
+          infoWriter.Close();
+          infoWriter.Dispose();
         }
-        path1_1 = this.BuildFileName(this.m_PlateFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".txt";
-        bool flag = false;
-        path1_1 = this.m_ChannelID == -1 ? Path.Combine(this.m_currentDir, path1_1) : Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), path1_1);
+        filePath = this.BuildFileName(this.m_PlateFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".txt";
+        bool plateFileExists = false;
+        filePath = this.m_ChannelID == -1 ? Path.Combine(this.m_currentDir, filePath) : Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), filePath);
         // The plate text file is checked before it is overwritten, so a repeat save of the same
         // name replaces the last record line instead of adding a new one.
-        if (System.IO.File.Exists(path1_1))
-          flag = true;
-        StreamWriter streamWriter2 = new StreamWriter(path1_1, false, System.Text.Encoding.UTF8);
+        if (System.IO.File.Exists(filePath))
+          plateFileExists = true;
+        StreamWriter plateWriter = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
         try
         {
-          streamWriter2.WriteLine(PlateNo.Trim().Trim(new char[1]));
+          plateWriter.WriteLine(PlateNo.Trim().Trim(new char[1]));
         }
         finally
         {
-          streamWriter2.Close();
-          streamWriter2.Dispose();
+          plateWriter.Close();
+          plateWriter.Dispose();
         }
-        path1_1 = this.BuildFileName(this.m_RecodeFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".txt";
-        path1_1 = this.m_ChannelID == -1 ? Path.Combine(this.m_currentDir, path1_1) : Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), path1_1);
+        filePath = this.BuildFileName(this.m_RecodeFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".txt";
+        filePath = this.m_ChannelID == -1 ? Path.Combine(this.m_currentDir, filePath) : Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), filePath);
         // The record line carries the part after the full-width colon of the first "视频帧名" entry;
         // ParseAppendInfo joins name and value with that same full-width colon, so changing either
         // side breaks the lookup.
-        string s = ((IEnumerable<string>) strArray).FirstOrDefault<string>((Func<string, bool>) (r => r.Contains("视频帧名")));
-        if (!string.IsNullOrEmpty(s))
+        string frameName = ((IEnumerable<string>) appendLines).FirstOrDefault<string>((Func<string, bool>) (r => r.Contains("视频帧名")));
+        if (!string.IsNullOrEmpty(frameName))
         {
           // IndexOf returns -1 when the colon is missing, so the whole entry is kept rather than
           // throwing.
-          s = s.Substring(s.IndexOf("：") + 1);
-          if (s.Contains("NULL"))
-            s = "";
+          frameName = frameName.Substring(frameName.IndexOf("：") + 1);
+          if (frameName.Contains("NULL"))
+            frameName = "";
         }
-        string str1 = string.Format("{0}\t{1}", (object) PlateNo.Trim().Trim(new char[1]), (object) s);
+        string recordLine = string.Format("{0}\t{1}", (object) PlateNo.Trim().Trim(new char[1]), (object) frameName);
         // For a new plate file the record file is opened in append mode, so one hourly directory
         // collects one tab-separated line per result.
-        if (flag)
+        if (plateFileExists)
         {
-          StreamReader streamReader = new StreamReader(path1_1, System.Text.Encoding.UTF8);
+          StreamReader streamReader = new StreamReader(filePath, System.Text.Encoding.UTF8);
           StringBuilder stringBuilder = new StringBuilder();
-          List<string> list = new List<string>();
+          List<string> recordLines = new List<string>();
           try
           {
             stringBuilder.Append(streamReader.ReadToEnd());
-            list = ((IEnumerable<string>) stringBuilder.ToString().Split(new string[1]
+            recordLines = ((IEnumerable<string>) stringBuilder.ToString().Split(new string[1]
             {
               Environment.NewLine
             }, StringSplitOptions.RemoveEmptyEntries)).ToList<string>();
             // On a repeat save the last line of the record file is overwritten. If the file holds
             // no non-empty lines, the list is empty, the indexer throws, and the outer catch
             // returns false.
-            list[list.Count - 1] = str1;
+            recordLines[recordLines.Count - 1] = recordLine;
           }
           finally
           {
             streamReader.Close();
             streamReader.Dispose();
           }
-          if (list.Count > 0)
+          if (recordLines.Count > 0)
           {
-            StreamWriter streamWriter3 = new StreamWriter(path1_1, false, System.Text.Encoding.UTF8);
+            StreamWriter recordWriter = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
             try
             {
-              streamWriter3.WriteLine(string.Join(Environment.NewLine, list.ToArray()));
+              recordWriter.WriteLine(string.Join(Environment.NewLine, recordLines.ToArray()));
             }
             finally
             {
-              streamWriter3.Close();
-              streamWriter3.Dispose();
+              recordWriter.Close();
+              recordWriter.Dispose();
             }
           }
         }
         else
         {
-          StreamWriter streamWriter4 = new StreamWriter(path1_1, true, System.Text.Encoding.UTF8);
+          StreamWriter recordWriter = new StreamWriter(filePath, true, System.Text.Encoding.UTF8);
           try
           {
-            streamWriter4.WriteLine(str1);
+            recordWriter.WriteLine(recordLine);
           }
           finally
           {
-            streamWriter4.Close();
-            streamWriter4.Dispose();
+            recordWriter.Close();
+            recordWriter.Dispose();
           }
         }
         return true;
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save txt Info Fail:fileName={0} Error={1}", (object) path1_1, (object) ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save txt Info Fail:fileName={0} Error={1}", (object) filePath, (object) ex);
         return false;
       }
     }
