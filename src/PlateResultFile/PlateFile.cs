@@ -733,8 +733,8 @@ namespace PlateResultFile
         using (StreamWriter streamWriter = new StreamWriter(filename))
         {
           // The text is split on '\n' only, so any '\r' stays at the end of each line.
-          foreach (string str in pString.Split('\n'))
-            streamWriter.WriteLine(str);
+          foreach (string line in pString.Split('\n'))
+            streamWriter.WriteLine(line);
           streamWriter.Close();
         }
       }
@@ -750,18 +750,18 @@ namespace PlateResultFile
     {
       // The channel folder is created on a best-effort basis. If creating it fails, the error is
       // swallowed and the later file write fails and is logged.
-      string str = strCurrFilePath + "\\通道" + iChannelID.ToString();
-      if (!Directory.Exists(str))
+      string channelDir = strCurrFilePath + "\\通道" + iChannelID.ToString();
+      if (!Directory.Exists(channelDir))
       {
         try
         {
-          Directory.CreateDirectory(str);
+          Directory.CreateDirectory(channelDir);
         }
         catch
         {
         }
       }
-      return str;
+      return channelDir;
     }
 
     /// <summary>
@@ -771,24 +771,24 @@ namespace PlateResultFile
     /// </summary>
     public static string[] ParseAppendInfo(string xml)
     {
-      List<string> stringList = new List<string>();
+      List<string> lines = new List<string>();
       XElement element = XDocument.Parse(xml).Descendants((XName) "Result").FirstOrDefault<XElement>();
       if (element == null)
         return Array.Empty<string>();
-      foreach (XElement xelement in element.Elements())
+      foreach (XElement child in element.Elements())
       {
-        XAttribute xattribute = xelement.Attribute((XName) "chnname");
-        if (xattribute != null)
+        XAttribute nameAttribute = child.Attribute((XName) "chnname");
+        if (nameAttribute != null)
         {
-          string str1 = xattribute.Value;
-          string str2 = xelement.Attribute((XName) "value")?.Value;
-          if (str2 == null)
-            str2 = xelement.Value?.Trim();
-          string str3 = str2;
-          stringList.Add(str1 + "：" + str3);
+          string name = nameAttribute.Value;
+          string value = child.Attribute((XName) "value")?.Value;
+          if (value == null)
+            value = child.Value?.Trim();
+          string str3 = value;
+          lines.Add(name + "：" + str3);
         }
       }
-      return stringList.ToArray();
+      return lines.ToArray();
     }
   }
 }
