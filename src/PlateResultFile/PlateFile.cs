@@ -35,10 +35,9 @@ namespace PlateResultFile
         // drops the cache so the next save rebuilds it under the new base.
         if (!(value != this.m_baseFilePath))
           return;
-        string path = value;
-        if (!Directory.Exists(path))
-          Directory.CreateDirectory(path);
-        this.m_baseFilePath = path;
+        if (!Directory.Exists(value))
+          Directory.CreateDirectory(value);
+        this.m_baseFilePath = value;
         this.m_currentDir = (string) null;
       }
     }
@@ -179,10 +178,9 @@ namespace PlateResultFile
       string fileName = this.BuildFileName(this.m_BigImgFile, CardID, TimeStamp, PlateColor, PleteName, (int) (uint) (ImgType - 1), Speed, ip, device, way, Peccancy) + ".jpg";
       // A channel of -1 means no per-channel subfolder.
       string imagePath = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), fileName) : Path.Combine(this.m_currentDir, fileName);
-      string str2 = imagePath;
       try
       {
-        FileStream output = new FileStream(str2, FileMode.Create, FileAccess.Write, FileShare.None);
+        FileStream output = new FileStream(imagePath, FileMode.Create, FileAccess.Write, FileShare.None);
         BinaryWriter binaryWriter = new BinaryWriter((Stream) output);
         try
         {
@@ -198,7 +196,7 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save BigImage To File Fail:FileName={0} ImageTime={1} Error={2}", (object) str2, (object) TimeStamp, (object) ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save BigImage To File Fail:FileName={0} ImageTime={1} Error={2}", (object) imagePath, (object) TimeStamp, (object) ex);
         return (string) null;
       }
       return imagePath;
@@ -784,8 +782,7 @@ namespace PlateResultFile
           string value = child.Attribute((XName) "value")?.Value;
           if (value == null)
             value = child.Value?.Trim();
-          string str3 = value;
-          lines.Add(name + "：" + str3);
+          lines.Add(name + "：" + value);
         }
       }
       return lines.ToArray();
