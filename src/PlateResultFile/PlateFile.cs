@@ -16,13 +16,13 @@ namespace PlateResultFile
     private int m_interval = 1;
     private DateTime m_firststamp = DateTime.MinValue;
     private DateTime m_laststame = new DateTime();
-    private string m_currentDir = (string) null;
-    private string m_BigImgFile = (string) null;
-    private string m_SmallImgFile = (string) null;
-    private string m_BinImgFile = (string) null;
-    private string m_PlateFile = (string) null;
-    private string m_AttachFile = (string) null;
-    private string m_RecodeFile = (string) null;
+    private string m_currentDir = null;
+    private string m_BigImgFile = null;
+    private string m_SmallImgFile = null;
+    private string m_BinImgFile = null;
+    private string m_PlateFile = null;
+    private string m_AttachFile = null;
+    private string m_RecodeFile = null;
     private DateTime m_prestrTime = DateTime.MinValue;
     private int m_ChannelID = -1;
 
@@ -38,7 +38,7 @@ namespace PlateResultFile
         if (!Directory.Exists(value))
           Directory.CreateDirectory(value);
         this.m_baseFilePath = value;
-        this.m_currentDir = (string) null;
+        this.m_currentDir = null;
       }
     }
 
@@ -146,7 +146,7 @@ namespace PlateResultFile
       bool isHistory = false)
     {
       if (string.IsNullOrEmpty(this.m_baseFilePath))
-        return (string) null;
+        return null;
       // The cached directory is rebuilt when it is missing or deleted, or when the History mode of
       // this call does not match it. Otherwise live and history results would land in each other's
       // folders.
@@ -168,20 +168,20 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", (object) path, (object) ex);
-            return (string) null;
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
+            return null;
           }
         }
         this.m_currentDir = path;
       }
       // ImgType is shifted down by one, so the first enum kind is numbered 0 in ${ImageNo}.
-      string fileName = this.BuildFileName(this.m_BigImgFile, CardID, TimeStamp, PlateColor, PleteName, (int) (uint) (ImgType - 1), Speed, ip, device, way, Peccancy) + ".jpg";
+      string fileName = this.BuildFileName(this.m_BigImgFile, CardID, TimeStamp, PlateColor, PleteName, (int) (ImgType - 1), Speed, ip, device, way, Peccancy) + ".jpg";
       // A channel of -1 means no per-channel subfolder.
       string imagePath = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), fileName) : Path.Combine(this.m_currentDir, fileName);
       try
       {
         FileStream output = new FileStream(imagePath, FileMode.Create, FileAccess.Write, FileShare.None);
-        BinaryWriter binaryWriter = new BinaryWriter((Stream) output);
+        BinaryWriter binaryWriter = new BinaryWriter(output);
         try
         {
           binaryWriter.Write(lpImageData);
@@ -196,8 +196,8 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save BigImage To File Fail:FileName={0} ImageTime={1} Error={2}", (object) imagePath, (object) TimeStamp, (object) ex);
-        return (string) null;
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save BigImage To File Fail:FileName={0} ImageTime={1} Error={2}", imagePath, TimeStamp, ex);
+        return null;
       }
       return imagePath;
     }
@@ -219,7 +219,7 @@ namespace PlateResultFile
       bool isHistory = false)
     {
       if (string.IsNullOrEmpty(this.m_baseFilePath))
-        return (string) null;
+        return null;
       if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || (isHistory && !this.m_currentDir.Contains("History") ? 1 : 0) != 0)
       {
         string path = Path.Combine(this.m_baseFilePath, TimeStamp.ToString("yyyyMMddHH"));
@@ -236,8 +236,8 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", (object) path, (object) ex);
-            return (string) null;
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
+            return null;
           }
         }
         this.m_currentDir = path;
@@ -248,7 +248,7 @@ namespace PlateResultFile
       try
       {
         FileStream output = new FileStream(imagePath, FileMode.Create, FileAccess.Write, FileShare.None);
-        BinaryWriter binaryWriter = new BinaryWriter((Stream) output);
+        BinaryWriter binaryWriter = new BinaryWriter(output);
         try
         {
           binaryWriter.Write(lpImageData);
@@ -264,8 +264,8 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save Small Iamge To File Fail:FileName={0} ImageTime={1} Error={2}", (object) imagePath, (object) TimeStamp, (object) ex);
-        return (string) null;
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save Small Iamge To File Fail:FileName={0} ImageTime={1} Error={2}", imagePath, TimeStamp, ex);
+        return null;
       }
     }
 
@@ -284,7 +284,7 @@ namespace PlateResultFile
       bool isHistory = false)
     {
       if (string.IsNullOrEmpty(this.m_baseFilePath))
-        return (string) null;
+        return null;
       if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || isHistory && !this.m_currentDir.Contains("History"))
       {
         string dir = Path.Combine(this.m_baseFilePath, TimeStamp.ToString("yyyyMMddHH"));
@@ -298,8 +298,8 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", (object) dir, (object) ex);
-            return (string) null;
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", dir, ex);
+            return null;
           }
         }
         this.m_currentDir = dir;
@@ -309,7 +309,7 @@ namespace PlateResultFile
       try
       {
         FileStream stream = new FileStream(binPath, FileMode.Create, FileAccess.Write, FileShare.None);
-        BinaryWriter writer = new BinaryWriter((Stream) stream);
+        BinaryWriter writer = new BinaryWriter(stream);
         try
         {
           writer.Write(lpImageData);
@@ -325,8 +325,8 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save binary image To File Fail:FileName={0} ImageTime={1} Error={2}", (object) binPath, (object) TimeStamp, (object) ex);
-        return (string) null;
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save binary image To File Fail:FileName={0} ImageTime={1} Error={2}", binPath, TimeStamp, ex);
+        return null;
       }
     }
 
@@ -365,7 +365,7 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", (object) path, (object) ex);
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
             return false;
           }
         }
@@ -383,7 +383,7 @@ namespace PlateResultFile
           foreach (string line in appendLines)
             infoWriter.WriteLine(line.Trim().Trim(new char[1]));
           // The result type is always the last line of the .inf file.
-          infoWriter.WriteLine(string.Format("{0}{1}", (object) "结果类型:", (object) ResultType));
+          infoWriter.WriteLine(string.Format("{0}{1}", "结果类型:", ResultType));
         }
         finally
         {
@@ -412,7 +412,7 @@ namespace PlateResultFile
         // The record line carries the part after the full-width colon of the first "视频帧名" entry;
         // ParseAppendInfo joins name and value with that same full-width colon, so changing either
         // side breaks the lookup.
-        string frameName = ((IEnumerable<string>) appendLines).FirstOrDefault<string>((Func<string, bool>) (r => r.Contains("视频帧名")));
+        string frameName = appendLines.FirstOrDefault<string>(r => r.Contains("视频帧名"));
         if (!string.IsNullOrEmpty(frameName))
         {
           // IndexOf returns -1 when the colon is missing, so the whole entry is kept rather than
@@ -421,7 +421,7 @@ namespace PlateResultFile
           if (frameName.Contains("NULL"))
             frameName = "";
         }
-        string recordLine = string.Format("{0}\t{1}", (object) PlateNo.Trim().Trim(new char[1]), (object) frameName);
+        string recordLine = string.Format("{0}\t{1}", PlateNo.Trim().Trim(new char[1]), frameName);
         // For a new plate file the record file is opened in append mode, so one hourly directory
         // collects one tab-separated line per result.
         if (plateFileExists)
@@ -432,10 +432,10 @@ namespace PlateResultFile
           try
           {
             stringBuilder.Append(streamReader.ReadToEnd());
-            recordLines = ((IEnumerable<string>) stringBuilder.ToString().Split(new string[1]
+            recordLines = stringBuilder.ToString().Split(new string[1]
             {
               Environment.NewLine
-            }, StringSplitOptions.RemoveEmptyEntries)).ToList<string>();
+            }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
             // On a repeat save the last line of the record file is overwritten. If the file holds
             // no non-empty lines, the list is empty, the indexer throws, and the outer catch
             // returns false.
@@ -477,7 +477,7 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save txt Info Fail:fileName={0} Error={1}", (object) filePath, (object) ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save txt Info Fail:fileName={0} Error={1}", filePath, ex);
         return false;
       }
     }
@@ -494,7 +494,7 @@ namespace PlateResultFile
       {
         // Clearing the cached directory makes the next save build a new yyyyMMddHH folder from its
         // own time stamp.
-        this.m_currentDir = (string) null;
+        this.m_currentDir = null;
         this.m_firststamp = TimeStamp;
       }
       this.m_laststame = TimeStamp;
@@ -738,7 +738,7 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "SaveTrafficInfo:fileName={0} Error={1}", (object) filename, (object) ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "SaveTrafficInfo:fileName={0} Error={1}", filename, ex);
         return false;
       }
       return true;
@@ -770,16 +770,16 @@ namespace PlateResultFile
     public static string[] ParseAppendInfo(string xml)
     {
       List<string> lines = new List<string>();
-      XElement element = XDocument.Parse(xml).Descendants((XName) "Result").FirstOrDefault<XElement>();
+      XElement element = XDocument.Parse(xml).Descendants("Result").FirstOrDefault<XElement>();
       if (element == null)
         return Array.Empty<string>();
       foreach (XElement child in element.Elements())
       {
-        XAttribute nameAttribute = child.Attribute((XName) "chnname");
+        XAttribute nameAttribute = child.Attribute("chnname");
         if (nameAttribute != null)
         {
           string name = nameAttribute.Value;
-          string value = child.Attribute((XName) "value")?.Value;
+          string value = child.Attribute("value")?.Value;
           if (value == null)
             value = child.Value?.Trim();
           lines.Add(name + "：" + value);
