@@ -168,7 +168,7 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
             return null;
           }
         }
@@ -196,7 +196,7 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save BigImage To File Fail:FileName={0} ImageTime={1} Error={2}", imagePath, TimeStamp, ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Save BigImage To File Fail:FileName={0} ImageTime={1} Error={2}", imagePath, TimeStamp, ex);
         return null;
       }
       return imagePath;
@@ -236,7 +236,7 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
             return null;
           }
         }
@@ -264,7 +264,7 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save Small Iamge To File Fail:FileName={0} ImageTime={1} Error={2}", imagePath, TimeStamp, ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Save Small Iamge To File Fail:FileName={0} ImageTime={1} Error={2}", imagePath, TimeStamp, ex);
         return null;
       }
     }
@@ -298,7 +298,7 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", dir, ex);
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Create New Dir Fail:New Dir={0} Error={1}", dir, ex);
             return null;
           }
         }
@@ -325,7 +325,7 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save binary image To File Fail:FileName={0} ImageTime={1} Error={2}", binPath, TimeStamp, ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Save binary image To File Fail:FileName={0} ImageTime={1} Error={2}", binPath, TimeStamp, ex);
         return null;
       }
     }
@@ -365,7 +365,7 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
             return false;
           }
         }
@@ -477,7 +477,7 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save txt Info Fail:fileName={0} Error={1}", filePath, ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Save txt Info Fail:fileName={0} Error={1}", filePath, ex);
         return false;
       }
     }
@@ -738,7 +738,7 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "SaveTrafficInfo:fileName={0} Error={1}", filename, ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "SaveTrafficInfo:fileName={0} Error={1}", filename, ex);
         return false;
       }
       return true;
