@@ -33,7 +33,7 @@ namespace PlateResultFile
       {
         // Setting the same path keeps the cached directory; a new path creates the directory and
         // drops the cache so the next save rebuilds it under the new base.
-        if (!(value != this.m_baseFilePath))
+        if (value == this.m_baseFilePath)
           return;
         if (!Directory.Exists(value))
           Directory.CreateDirectory(value);
@@ -58,7 +58,7 @@ namespace PlateResultFile
       get => this.m_BigImgFile;
       set
       {
-        if (!(value != this.m_BigImgFile))
+        if (value == this.m_BigImgFile)
           return;
         this.m_BigImgFile = value;
       }
@@ -69,7 +69,7 @@ namespace PlateResultFile
       get => this.m_SmallImgFile;
       set
       {
-        if (!(value != this.m_SmallImgFile))
+        if (value == this.m_SmallImgFile)
           return;
         this.m_SmallImgFile = value;
       }
@@ -80,7 +80,7 @@ namespace PlateResultFile
       get => this.m_BinImgFile;
       set
       {
-        if (!(value != this.m_BinImgFile))
+        if (value == this.m_BinImgFile)
           return;
         this.m_BinImgFile = value;
       }
@@ -91,7 +91,7 @@ namespace PlateResultFile
       get => this.m_PlateFile;
       set
       {
-        if (!(value != this.m_PlateFile))
+        if (value == this.m_PlateFile)
           return;
         this.m_PlateFile = value;
       }
@@ -102,7 +102,7 @@ namespace PlateResultFile
       get => this.m_AttachFile;
       set
       {
-        if (!(value != this.m_AttachFile))
+        if (value == this.m_AttachFile)
           return;
         this.m_AttachFile = value;
       }
@@ -113,7 +113,7 @@ namespace PlateResultFile
       get => this.m_RecodeFile;
       set
       {
-        if (!(value != this.m_RecodeFile))
+        if (value == this.m_RecodeFile)
           return;
         this.m_RecodeFile = value;
       }
@@ -150,7 +150,7 @@ namespace PlateResultFile
       // The cached directory is rebuilt when it is missing or deleted, or when the History mode of
       // this call does not match it. Otherwise live and history results would land in each other's
       // folders.
-      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || (isHistory && !this.m_currentDir.Contains("History") ? 1 : 0) != 0)
+      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || isHistory && !this.m_currentDir.Contains("History"))
       {
         // The folder name comes from the first time stamp after a reset. Later results keep using
         // it until EndPlateRecord or a mode switch clears it, even across hour boundaries.
@@ -220,7 +220,7 @@ namespace PlateResultFile
     {
       if (string.IsNullOrEmpty(this.m_baseFilePath))
         return null;
-      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || (isHistory && !this.m_currentDir.Contains("History") ? 1 : 0) != 0)
+      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || isHistory && !this.m_currentDir.Contains("History"))
       {
         string path = Path.Combine(this.m_baseFilePath, TimeStamp.ToString("yyyyMMddHH"));
         if (isHistory)
@@ -349,7 +349,7 @@ namespace PlateResultFile
       // This runs before the directory check so that an interval rollover takes effect for this
       // same result.
       this.EndPlateRecord(TimeStamp);
-      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || (isHistory && !this.m_currentDir.Contains("History") ? 1 : 0) != 0)
+      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || isHistory && !this.m_currentDir.Contains("History"))
       {
         string path = Path.Combine(this.m_baseFilePath, TimeStamp.ToString("yyyyMMddHH"));
         if (isHistory)
