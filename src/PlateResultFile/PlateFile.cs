@@ -16,13 +16,13 @@ namespace PlateResultFile
     private int m_interval = 1;
     private DateTime m_firststamp = DateTime.MinValue;
     private DateTime m_laststame = new DateTime();
-    private string m_currentDir = (string) null;
-    private string m_BigImgFile = (string) null;
-    private string m_SmallImgFile = (string) null;
-    private string m_BinImgFile = (string) null;
-    private string m_PlateFile = (string) null;
-    private string m_AttachFile = (string) null;
-    private string m_RecodeFile = (string) null;
+    private string m_currentDir = null;
+    private string m_BigImgFile = null;
+    private string m_SmallImgFile = null;
+    private string m_BinImgFile = null;
+    private string m_PlateFile = null;
+    private string m_AttachFile = null;
+    private string m_RecodeFile = null;
     private DateTime m_prestrTime = DateTime.MinValue;
     private int m_ChannelID = -1;
 
@@ -33,13 +33,12 @@ namespace PlateResultFile
       {
         // Setting the same path keeps the cached directory; a new path creates the directory and
         // drops the cache so the next save rebuilds it under the new base.
-        if (!(value != this.m_baseFilePath))
+        if (value == this.m_baseFilePath)
           return;
-        string path = value;
-        if (!Directory.Exists(path))
-          Directory.CreateDirectory(path);
-        this.m_baseFilePath = path;
-        this.m_currentDir = (string) null;
+        if (!Directory.Exists(value))
+          Directory.CreateDirectory(value);
+        this.m_baseFilePath = value;
+        this.m_currentDir = null;
       }
     }
 
@@ -59,7 +58,7 @@ namespace PlateResultFile
       get => this.m_BigImgFile;
       set
       {
-        if (!(value != this.m_BigImgFile))
+        if (value == this.m_BigImgFile)
           return;
         this.m_BigImgFile = value;
       }
@@ -70,7 +69,7 @@ namespace PlateResultFile
       get => this.m_SmallImgFile;
       set
       {
-        if (!(value != this.m_SmallImgFile))
+        if (value == this.m_SmallImgFile)
           return;
         this.m_SmallImgFile = value;
       }
@@ -81,7 +80,7 @@ namespace PlateResultFile
       get => this.m_BinImgFile;
       set
       {
-        if (!(value != this.m_BinImgFile))
+        if (value == this.m_BinImgFile)
           return;
         this.m_BinImgFile = value;
       }
@@ -92,7 +91,7 @@ namespace PlateResultFile
       get => this.m_PlateFile;
       set
       {
-        if (!(value != this.m_PlateFile))
+        if (value == this.m_PlateFile)
           return;
         this.m_PlateFile = value;
       }
@@ -103,7 +102,7 @@ namespace PlateResultFile
       get => this.m_AttachFile;
       set
       {
-        if (!(value != this.m_AttachFile))
+        if (value == this.m_AttachFile)
           return;
         this.m_AttachFile = value;
       }
@@ -114,7 +113,7 @@ namespace PlateResultFile
       get => this.m_RecodeFile;
       set
       {
-        if (!(value != this.m_RecodeFile))
+        if (value == this.m_RecodeFile)
           return;
         this.m_RecodeFile = value;
       }
@@ -147,11 +146,11 @@ namespace PlateResultFile
       bool isHistory = false)
     {
       if (string.IsNullOrEmpty(this.m_baseFilePath))
-        return (string) null;
+        return null;
       // The cached directory is rebuilt when it is missing or deleted, or when the History mode of
       // this call does not match it. Otherwise live and history results would land in each other's
       // folders.
-      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || (isHistory && !this.m_currentDir.Contains("History") ? 1 : 0) != 0)
+      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || isHistory && !this.m_currentDir.Contains("History"))
       {
         // The folder name comes from the first time stamp after a reset. Later results keep using
         // it until EndPlateRecord or a mode switch clears it, even across hour boundaries.
@@ -169,21 +168,20 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", (object) path, (object) ex);
-            return (string) null;
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
+            return null;
           }
         }
         this.m_currentDir = path;
       }
       // ImgType is shifted down by one, so the first enum kind is numbered 0 in ${ImageNo}.
-      string str1 = this.BuildFileName(this.m_BigImgFile, CardID, TimeStamp, PlateColor, PleteName, (int) (uint) (ImgType - 1), Speed, ip, device, way, Peccancy) + ".jpg";
+      string fileName = this.BuildFileName(this.m_BigImgFile, CardID, TimeStamp, PlateColor, PleteName, (int) (ImgType - 1), Speed, ip, device, way, Peccancy) + ".jpg";
       // A channel of -1 means no per-channel subfolder.
-      string path2 = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), str1) : Path.Combine(this.m_currentDir, str1);
-      string str2 = path2;
+      string imagePath = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), fileName) : Path.Combine(this.m_currentDir, fileName);
       try
       {
-        FileStream output = new FileStream(str2, FileMode.Create, FileAccess.Write, FileShare.None);
-        BinaryWriter binaryWriter = new BinaryWriter((Stream) output);
+        FileStream output = new FileStream(imagePath, FileMode.Create, FileAccess.Write, FileShare.None);
+        BinaryWriter binaryWriter = new BinaryWriter(output);
         try
         {
           binaryWriter.Write(lpImageData);
@@ -198,10 +196,10 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save BigImage To File Fail:FileName={0} ImageTime={1} Error={2}", (object) str2, (object) TimeStamp, (object) ex);
-        return (string) null;
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Save BigImage To File Fail:FileName={0} ImageTime={1} Error={2}", imagePath, TimeStamp, ex);
+        return null;
       }
-      return path2;
+      return imagePath;
     }
 
     public string SaveSmallImage(
@@ -221,8 +219,8 @@ namespace PlateResultFile
       bool isHistory = false)
     {
       if (string.IsNullOrEmpty(this.m_baseFilePath))
-        return (string) null;
-      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || (isHistory && !this.m_currentDir.Contains("History") ? 1 : 0) != 0)
+        return null;
+      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || isHistory && !this.m_currentDir.Contains("History"))
       {
         string path = Path.Combine(this.m_baseFilePath, TimeStamp.ToString("yyyyMMddHH"));
         if (isHistory)
@@ -238,19 +236,19 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", (object) path, (object) ex);
-            return (string) null;
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
+            return null;
           }
         }
         this.m_currentDir = path;
       }
       // -1 makes ${ImageNo} expand to an empty string.
-      string str1 = this.BuildFileName(this.m_SmallImgFile, CardID, TimeStamp, PlateColor, PleteName, -1, Speed, ip, device, way, Peccancy) + ".bmp";
-      string path2 = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), str1) : Path.Combine(this.m_currentDir, str1);
+      string fileName = this.BuildFileName(this.m_SmallImgFile, CardID, TimeStamp, PlateColor, PleteName, -1, Speed, ip, device, way, Peccancy) + ".bmp";
+      string imagePath = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), fileName) : Path.Combine(this.m_currentDir, fileName);
       try
       {
-        FileStream output = new FileStream(path2, FileMode.Create, FileAccess.Write, FileShare.None);
-        BinaryWriter binaryWriter = new BinaryWriter((Stream) output);
+        FileStream output = new FileStream(imagePath, FileMode.Create, FileAccess.Write, FileShare.None);
+        BinaryWriter binaryWriter = new BinaryWriter(output);
         try
         {
           binaryWriter.Write(lpImageData);
@@ -262,12 +260,12 @@ namespace PlateResultFile
           binaryWriter.Dispose();
           output.Dispose();
         }
-        return path2;
+        return imagePath;
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save Small Iamge To File Fail:FileName={0} ImageTime={1} Error={2}", (object) path2, (object) TimeStamp, (object) ex);
-        return (string) null;
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Save Small Iamge To File Fail:FileName={0} ImageTime={1} Error={2}", imagePath, TimeStamp, ex);
+        return null;
       }
     }
 
@@ -286,7 +284,7 @@ namespace PlateResultFile
       bool isHistory = false)
     {
       if (string.IsNullOrEmpty(this.m_baseFilePath))
-        return (string) null;
+        return null;
       if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || isHistory && !this.m_currentDir.Contains("History"))
       {
         string dir = Path.Combine(this.m_baseFilePath, TimeStamp.ToString("yyyyMMddHH"));
@@ -300,8 +298,8 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", (object) dir, (object) ex);
-            return (string) null;
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Create New Dir Fail:New Dir={0} Error={1}", dir, ex);
+            return null;
           }
         }
         this.m_currentDir = dir;
@@ -311,7 +309,7 @@ namespace PlateResultFile
       try
       {
         FileStream stream = new FileStream(binPath, FileMode.Create, FileAccess.Write, FileShare.None);
-        BinaryWriter writer = new BinaryWriter((Stream) stream);
+        BinaryWriter writer = new BinaryWriter(stream);
         try
         {
           writer.Write(lpImageData);
@@ -327,8 +325,8 @@ namespace PlateResultFile
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save binary image To File Fail:FileName={0} ImageTime={1} Error={2}", (object) binPath, (object) TimeStamp, (object) ex);
-        return (string) null;
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Save binary image To File Fail:FileName={0} ImageTime={1} Error={2}", binPath, TimeStamp, ex);
+        return null;
       }
     }
 
@@ -351,7 +349,7 @@ namespace PlateResultFile
       // This runs before the directory check so that an interval rollover takes effect for this
       // same result.
       this.EndPlateRecord(TimeStamp);
-      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || (isHistory && !this.m_currentDir.Contains("History") ? 1 : 0) != 0)
+      if (this.m_currentDir == null || !Directory.Exists(this.m_currentDir) || !isHistory && this.m_currentDir.Contains("History") || isHistory && !this.m_currentDir.Contains("History"))
       {
         string path = Path.Combine(this.m_baseFilePath, TimeStamp.ToString("yyyyMMddHH"));
         if (isHistory)
@@ -367,119 +365,119 @@ namespace PlateResultFile
           }
           catch (Exception ex)
           {
-            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Create New Dir Fail:New Dir={0} Error={1}", (object) path, (object) ex);
+            DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Create New Dir Fail:New Dir={0} Error={1}", path, ex);
             return false;
           }
         }
         this.m_currentDir = path;
       }
-      string path1_1 = "";
+      string filePath = "";
       try
       {
-        path1_1 = this.BuildFileName(this.m_AttachFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".inf";
-        path1_1 = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), path1_1) : Path.Combine(this.m_currentDir, path1_1);
-        string[] strArray = PlateFile.ParseAppendInfo(AppendInfo);
-        StreamWriter streamWriter1 = new StreamWriter(path1_1, false, System.Text.Encoding.UTF8);
+        filePath = this.BuildFileName(this.m_AttachFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".inf";
+        filePath = this.m_ChannelID != -1 ? Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), filePath) : Path.Combine(this.m_currentDir, filePath);
+        string[] appendLines = PlateFile.ParseAppendInfo(AppendInfo);
+        StreamWriter infoWriter = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
         try
         {
-          foreach (string str in strArray)
-            streamWriter1.WriteLine(str.Trim().Trim(new char[1]));
+          foreach (string line in appendLines)
+            infoWriter.WriteLine(line.Trim().Trim(new char[1]));
           // The result type is always the last line of the .inf file.
-          streamWriter1.WriteLine(string.Format("{0}{1}", (object) "结果类型:", (object) ResultType));
+          infoWriter.WriteLine(string.Format("{0}{1}", "结果类型:", ResultType));
         }
         finally
         {
-          streamWriter1.Close();
-          streamWriter1.Dispose();
+          infoWriter.Close();
+          infoWriter.Dispose();
         }
-        path1_1 = this.BuildFileName(this.m_PlateFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".txt";
-        bool flag = false;
-        path1_1 = this.m_ChannelID == -1 ? Path.Combine(this.m_currentDir, path1_1) : Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), path1_1);
+        filePath = this.BuildFileName(this.m_PlateFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".txt";
+        bool plateFileExists = false;
+        filePath = this.m_ChannelID == -1 ? Path.Combine(this.m_currentDir, filePath) : Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), filePath);
         // The plate text file is checked before it is overwritten, so a repeat save of the same
         // name replaces the last record line instead of adding a new one.
-        if (System.IO.File.Exists(path1_1))
-          flag = true;
-        StreamWriter streamWriter2 = new StreamWriter(path1_1, false, System.Text.Encoding.UTF8);
+        if (System.IO.File.Exists(filePath))
+          plateFileExists = true;
+        StreamWriter plateWriter = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
         try
         {
-          streamWriter2.WriteLine(PlateNo.Trim().Trim(new char[1]));
+          plateWriter.WriteLine(PlateNo.Trim().Trim(new char[1]));
         }
         finally
         {
-          streamWriter2.Close();
-          streamWriter2.Dispose();
+          plateWriter.Close();
+          plateWriter.Dispose();
         }
-        path1_1 = this.BuildFileName(this.m_RecodeFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".txt";
-        path1_1 = this.m_ChannelID == -1 ? Path.Combine(this.m_currentDir, path1_1) : Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), path1_1);
+        filePath = this.BuildFileName(this.m_RecodeFile, CardID, TimeStamp, PlateColor, PlateNo, -1, Speed, ip, device, way, Peccancy) + ".txt";
+        filePath = this.m_ChannelID == -1 ? Path.Combine(this.m_currentDir, filePath) : Path.Combine(this.GetITTSFilePath(this.m_currentDir, this.m_ChannelID), filePath);
         // The record line carries the part after the full-width colon of the first "视频帧名" entry;
         // ParseAppendInfo joins name and value with that same full-width colon, so changing either
         // side breaks the lookup.
-        string s = ((IEnumerable<string>) strArray).FirstOrDefault<string>((Func<string, bool>) (r => r.Contains("视频帧名")));
-        if (!string.IsNullOrEmpty(s))
+        string frameName = appendLines.FirstOrDefault<string>(r => r.Contains("视频帧名"));
+        if (!string.IsNullOrEmpty(frameName))
         {
           // IndexOf returns -1 when the colon is missing, so the whole entry is kept rather than
           // throwing.
-          s = s.Substring(s.IndexOf("：") + 1);
-          if (s.Contains("NULL"))
-            s = "";
+          frameName = frameName.Substring(frameName.IndexOf("：") + 1);
+          if (frameName.Contains("NULL"))
+            frameName = "";
         }
-        string str1 = string.Format("{0}\t{1}", (object) PlateNo.Trim().Trim(new char[1]), (object) s);
+        string recordLine = string.Format("{0}\t{1}", PlateNo.Trim().Trim(new char[1]), frameName);
         // For a new plate file the record file is opened in append mode, so one hourly directory
         // collects one tab-separated line per result.
-        if (flag)
+        if (plateFileExists)
         {
-          StreamReader streamReader = new StreamReader(path1_1, System.Text.Encoding.UTF8);
+          StreamReader streamReader = new StreamReader(filePath, System.Text.Encoding.UTF8);
           StringBuilder stringBuilder = new StringBuilder();
-          List<string> list = new List<string>();
+          List<string> recordLines = new List<string>();
           try
           {
             stringBuilder.Append(streamReader.ReadToEnd());
-            list = ((IEnumerable<string>) stringBuilder.ToString().Split(new string[1]
+            recordLines = stringBuilder.ToString().Split(new string[1]
             {
               Environment.NewLine
-            }, StringSplitOptions.RemoveEmptyEntries)).ToList<string>();
+            }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
             // On a repeat save the last line of the record file is overwritten. If the file holds
             // no non-empty lines, the list is empty, the indexer throws, and the outer catch
             // returns false.
-            list[list.Count - 1] = str1;
+            recordLines[recordLines.Count - 1] = recordLine;
           }
           finally
           {
             streamReader.Close();
             streamReader.Dispose();
           }
-          if (list.Count > 0)
+          if (recordLines.Count > 0)
           {
-            StreamWriter streamWriter3 = new StreamWriter(path1_1, false, System.Text.Encoding.UTF8);
+            StreamWriter recordWriter = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
             try
             {
-              streamWriter3.WriteLine(string.Join(Environment.NewLine, list.ToArray()));
+              recordWriter.WriteLine(string.Join(Environment.NewLine, recordLines.ToArray()));
             }
             finally
             {
-              streamWriter3.Close();
-              streamWriter3.Dispose();
+              recordWriter.Close();
+              recordWriter.Dispose();
             }
           }
         }
         else
         {
-          StreamWriter streamWriter4 = new StreamWriter(path1_1, true, System.Text.Encoding.UTF8);
+          StreamWriter recordWriter = new StreamWriter(filePath, true, System.Text.Encoding.UTF8);
           try
           {
-            streamWriter4.WriteLine(str1);
+            recordWriter.WriteLine(recordLine);
           }
           finally
           {
-            streamWriter4.Close();
-            streamWriter4.Dispose();
+            recordWriter.Close();
+            recordWriter.Dispose();
           }
         }
         return true;
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "Save txt Info Fail:fileName={0} Error={1}", (object) path1_1, (object) ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "Save txt Info Fail:fileName={0} Error={1}", filePath, ex);
         return false;
       }
     }
@@ -496,7 +494,7 @@ namespace PlateResultFile
       {
         // Clearing the cached directory makes the next save build a new yyyyMMddHH folder from its
         // own time stamp.
-        this.m_currentDir = (string) null;
+        this.m_currentDir = null;
         this.m_firststamp = TimeStamp;
       }
       this.m_laststame = TimeStamp;
@@ -520,14 +518,14 @@ namespace PlateResultFile
       // 20240101120530_00000042.
       if (filename == null || string.IsNullOrEmpty(filename))
         return TimeStamp.ToString("yyyyMMddHHmmss_") + CardID.ToString("D8");
-      string[] strArray = filename.Split(new string[1]
+      string[] parts = filename.Split(new string[1]
       {
         "${"
       }, StringSplitOptions.None);
       // A template without "${" is used literally, so every result of that kind gets the same name
       // and overwrites the previous file.
-      if (strArray.Length < 2)
-        return strArray[0];
+      if (parts.Length < 2)
+        return parts[0];
       // Only the free-text fields are sanitised; time parts and numbers cannot hold invalid
       // file-name characters.
       PlateColor = PlateFile.ToFileNamePart(PlateColor);
@@ -536,154 +534,154 @@ namespace PlateResultFile
       Device = PlateFile.ToFileNamePart(Device);
       Way = PlateFile.ToFileNamePart(Way);
       Peccancy = PlateFile.ToFileNamePart(Peccancy);
-      string str1 = strArray[0];
-      for (int index = 1; index < strArray.Length; ++index)
+      string name = parts[0];
+      for (int index = 1; index < parts.Length; ++index)
       {
-        string str2 = strArray[index];
+        string part = parts[index];
         // Each piece after "${" must contain '}'; if it does not, IndexOf gives -1 and Substring
         // throws.
-        int num = str2.IndexOf('}');
-        string str3 = str2.Substring(0, num).Trim();
+        int closeIndex = part.IndexOf('}');
+        string tag = part.Substring(0, closeIndex).Trim();
         // Tags are matched case-insensitively. An unknown tag drops both the tag and the text
         // after it up to the next "${".
-        switch (str3.ToUpper())
+        switch (tag.ToUpper())
         {
           case "YEAR":
             // Text after the closing brace is kept. For example, "${Year}_" with year 2024 adds
             // "2024_".
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("yyyy") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("yyyy") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("yyyy");
+            name += TimeStamp.ToString("yyyy");
             continue;
           case "MONTH":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("MM") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("MM") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("MM");
+            name += TimeStamp.ToString("MM");
             continue;
           case "DAY":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("dd") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("dd") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("dd");
+            name += TimeStamp.ToString("dd");
             continue;
           case "HOUR":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("HH") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("HH") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("HH");
+            name += TimeStamp.ToString("HH");
             continue;
           case "MINUTE":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("mm") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("mm") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("mm");
+            name += TimeStamp.ToString("mm");
             continue;
           case "SECOND":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("ss") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("ss") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("ss");
+            name += TimeStamp.ToString("ss");
             continue;
           case "MILLISECOND":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + TimeStamp.ToString("fff") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + TimeStamp.ToString("fff") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += TimeStamp.ToString("fff");
+            name += TimeStamp.ToString("fff");
             continue;
           case "CARDID":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + CardID.ToString("D8") + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + CardID.ToString("D8") + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += CardID.ToString("D8");
+            name += CardID.ToString("D8");
             continue;
           case "PLATECOLOR":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + PlateColor + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + PlateColor + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += PlateColor;
+            name += PlateColor;
             continue;
           case "PLATENAME":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + PlateName + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + PlateName + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += PlateName;
+            name += PlateName;
             continue;
           case "PECCANCY":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + Peccancy + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + Peccancy + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += Peccancy;
+            name += Peccancy;
             continue;
           case "IMAGENO":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
               // ImageNo -1 means "no image number" and adds nothing.
-              str1 += (ImageNo == -1 ? "" : ImageNo.ToString()) + str2.Substring(num + 1, str2.Length - num - 1);
+              name += (ImageNo == -1 ? "" : ImageNo.ToString()) + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += ImageNo == -1 ? "" : ImageNo.ToString();
+            name += ImageNo == -1 ? "" : ImageNo.ToString();
             continue;
           case "SPEED":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + Speed.ToString() + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + Speed.ToString() + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += Speed.ToString();
+            name += Speed.ToString();
             continue;
           case "IP":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + IP + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + IP + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += IP;
+            name += IP;
             continue;
           case "DEVICE":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + Device + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + Device + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += Device;
+            name += Device;
             continue;
           case "WAY":
-            if (str2.Length != num + 1)
+            if (part.Length != closeIndex + 1)
             {
-              str1 = str1 + Way + str2.Substring(num + 1, str2.Length - num - 1);
+              name = name + Way + part.Substring(closeIndex + 1, part.Length - closeIndex - 1);
               continue;
             }
-            str1 += Way;
+            name += Way;
             continue;
           default:
             continue;
         }
       }
-      return str1;
+      return name;
     }
 
     /// <summary>
@@ -733,14 +731,14 @@ namespace PlateResultFile
         using (StreamWriter streamWriter = new StreamWriter(filename))
         {
           // The text is split on '\n' only, so any '\r' stays at the end of each line.
-          foreach (string str in pString.Split('\n'))
-            streamWriter.WriteLine(str);
+          foreach (string line in pString.Split('\n'))
+            streamWriter.WriteLine(line);
           streamWriter.Close();
         }
       }
       catch (Exception ex)
       {
-        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File("PlateFileLog", "SaveTrafficInfo:fileName={0} Error={1}", (object) filename, (object) ex);
+        DeviceConfigTool.CommonUtilityTool.LogToolsEx.Error2File(PlateFileLog, "SaveTrafficInfo:fileName={0} Error={1}", filename, ex);
         return false;
       }
       return true;
@@ -750,18 +748,18 @@ namespace PlateResultFile
     {
       // The channel folder is created on a best-effort basis. If creating it fails, the error is
       // swallowed and the later file write fails and is logged.
-      string str = strCurrFilePath + "\\通道" + iChannelID.ToString();
-      if (!Directory.Exists(str))
+      string channelDir = strCurrFilePath + "\\通道" + iChannelID.ToString();
+      if (!Directory.Exists(channelDir))
       {
         try
         {
-          Directory.CreateDirectory(str);
+          Directory.CreateDirectory(channelDir);
         }
         catch
         {
         }
       }
-      return str;
+      return channelDir;
     }
 
     /// <summary>
@@ -771,24 +769,23 @@ namespace PlateResultFile
     /// </summary>
     public static string[] ParseAppendInfo(string xml)
     {
-      List<string> stringList = new List<string>();
-      XElement element = XDocument.Parse(xml).Descendants((XName) "Result").FirstOrDefault<XElement>();
+      List<string> lines = new List<string>();
+      XElement element = XDocument.Parse(xml).Descendants("Result").FirstOrDefault<XElement>();
       if (element == null)
         return Array.Empty<string>();
-      foreach (XElement xelement in element.Elements())
+      foreach (XElement child in element.Elements())
       {
-        XAttribute xattribute = xelement.Attribute((XName) "chnname");
-        if (xattribute != null)
+        XAttribute nameAttribute = child.Attribute("chnname");
+        if (nameAttribute != null)
         {
-          string str1 = xattribute.Value;
-          string str2 = xelement.Attribute((XName) "value")?.Value;
-          if (str2 == null)
-            str2 = xelement.Value?.Trim();
-          string str3 = str2;
-          stringList.Add(str1 + "：" + str3);
+          string name = nameAttribute.Value;
+          string value = child.Attribute("value")?.Value;
+          if (value == null)
+            value = child.Value?.Trim();
+          lines.Add(name + "：" + value);
         }
       }
-      return stringList.ToArray();
+      return lines.ToArray();
     }
   }
 }
