@@ -133,27 +133,27 @@ namespace DeviceConfigTool
                         // because every save path that shows it ends in this handler.
                         HideWait();
 
-                        var result1 = (DeviceCommand) parameter;
+                        var command = (DeviceCommand) parameter;
 
                         // Parameters is boxed, so 0.Equals is true only for a boxed int 0; the
                         // value 1 set when the user accepted the reset prompt sends ResetDevice,
                         // and any non-int value would too.
-                        if (result1.IsSuccess && !0.Equals(result1.Parameters))
+                        if (command.IsSuccess && !0.Equals(command.Parameters))
                         {
                             var app = (Application.Current as App);
 
                             //发送复位设备
-                            var cmd1 = new DeviceCommand();
-                            cmd1.CommandKey = "ResetDevice";
-                            cmd1.SuccessMessage = "复位设备成功..";
-                            cmd1.FailMessage = "复位设备失败..";
-                            cmd1.Parameters = 2;
-                            cmd1.isKeyParameter = false;
-                            app.m_currentDevice.SendCommand(cmd1);
+                            var resetCmd = new DeviceCommand();
+                            resetCmd.CommandKey = "ResetDevice";
+                            resetCmd.SuccessMessage = "复位设备成功..";
+                            resetCmd.FailMessage = "复位设备失败..";
+                            resetCmd.Parameters = 2;
+                            resetCmd.isKeyParameter = false;
+                            app.m_currentDevice.SendCommand(resetCmd);
                         }
                         // Only the locale save in OnAutoChangeENCN sets IsUpDateUI, so only that
                         // save reassigns the current device afterwards.
-                        if (result1.IsUpDateUI)
+                        if (command.IsUpDateUI)
                         {
                             var app = (Application.Current as App);
                             // Assigns the current device to itself, the same step RefreshParameter
@@ -165,22 +165,22 @@ namespace DeviceConfigTool
                 case "RestoreDefault":
                     Dispatcher.BeginInvoke((ParameterizedThreadStart) delegate(object parameter)
                     {
-                        var result1 = (DeviceCommand) parameter;
+                        var command = (DeviceCommand) parameter;
 
                         // On success the wait mask stays up; it is hidden later by the
                         // RefreshParameter handler once the reset device reconnects.
-                        if (result1.IsSuccess)
+                        if (command.IsSuccess)
                         {
                             var app = (Application.Current as App);
 
                             //发送复位设备
-                            var cmd1 = new DeviceCommand();
-                            cmd1.CommandKey = "ResetDevice";
-                            cmd1.SuccessMessage = "复位设备成功..";
-                            cmd1.FailMessage = "复位设备失败..";
-                            cmd1.Parameters = 2;
-                            cmd1.isKeyParameter = false;
-                            app.m_currentDevice.SendCommand(cmd1);
+                            var resetCmd = new DeviceCommand();
+                            resetCmd.CommandKey = "ResetDevice";
+                            resetCmd.SuccessMessage = "复位设备成功..";
+                            resetCmd.FailMessage = "复位设备失败..";
+                            resetCmd.Parameters = 2;
+                            resetCmd.isKeyParameter = false;
+                            app.m_currentDevice.SendCommand(resetCmd);
                         }
                         else
                         {
@@ -192,9 +192,9 @@ namespace DeviceConfigTool
                 case "ResetDevice":
                     Dispatcher.BeginInvoke((ParameterizedThreadStart) delegate(object parameter)
                     {
-                        var result1 = (DeviceCommand) parameter;
+                        var command = (DeviceCommand) parameter;
 
-                        if (result1.IsSuccess)
+                        if (command.IsSuccess)
                         {
                             // After a reset the panel stays disabled until the device reconnects
                             // and RefreshParameter succeeds.
@@ -210,12 +210,12 @@ namespace DeviceConfigTool
                 case "RefreshParameter":
                     Dispatcher.BeginInvoke((ParameterizedThreadStart) delegate(object parameter)
                     {
-                        var result1 = (DeviceCommand) parameter;
+                        var command = (DeviceCommand) parameter;
                         var app = (Application.Current as App);
 
                         // The device may have dropped or been switched while the refresh was
                         // queued, so status and current device are checked again before enabling.
-                        if (result1.IsSuccess && app.m_currentDevice != null &&
+                        if (command.IsSuccess && app.m_currentDevice != null &&
                             app.m_currentDevice.Status == DeviceStatus.连接)
                         {
                             HideWait();
@@ -348,14 +348,14 @@ namespace DeviceConfigTool
             // CurrentDevice_NotifyCMDExcuted.
             ShowWait();
 
-            var cmd1 = new DeviceCommand();
-            cmd1.Parameters = isClick;
-            cmd1.CommandKey = "SaveParameterEx";
-            cmd1.SuccessMessage = "保存参数到设备成功..";
-            cmd1.FailMessage = "保存参数到设备失败..";
-            cmd1.isKeyParameter = false;
+            var cmd = new DeviceCommand();
+            cmd.Parameters = isClick;
+            cmd.CommandKey = "SaveParameterEx";
+            cmd.SuccessMessage = "保存参数到设备成功..";
+            cmd.FailMessage = "保存参数到设备失败..";
+            cmd.isKeyParameter = false;
             // Reached only with the save panel enabled, which needs a connected current device.
-            app.m_currentDevice.SendCommand(cmd1);
+            app.m_currentDevice.SendCommand(cmd);
             return;
         }
 
@@ -367,10 +367,10 @@ namespace DeviceConfigTool
 
             if (mWindow != null)
             {
-                var a = mWindow.ActualHeight - 20;
+                var height = mWindow.ActualHeight - 20;
                 // If the main window is too small to give more than 100, the dialog falls back to
                 // 840.
-                window.Height = a > 100 ? a : 840;
+                window.Height = height > 100 ? height : 840;
                 if (window.Width > mWindow.ActualWidth)
                 {
                     window.Width = mWindow.ActualWidth - 20;
@@ -402,8 +402,8 @@ namespace DeviceConfigTool
 
             if (mWindow != null)
             {
-                var a = mWindow.ActualHeight - 20;
-                window.Height = a > 100 ? a : 840;
+                var height = mWindow.ActualHeight - 20;
+                window.Height = height > 100 ? height : 840;
                 if (window.Width > mWindow.ActualWidth)
                 {
                     window.Width = mWindow.ActualWidth - 20;
@@ -433,8 +433,8 @@ namespace DeviceConfigTool
 
             if (mWindow != null)
             {
-                var a = mWindow.ActualHeight - 20;
-                window.Height = a > 100 ? a : 840;
+                var height = mWindow.ActualHeight - 20;
+                window.Height = height > 100 ? height : 840;
                 if (window.Width > mWindow.ActualWidth)
                 {
                     window.Width = mWindow.ActualWidth - 20;
@@ -464,8 +464,8 @@ namespace DeviceConfigTool
 
             if (mWindow != null)
             {
-                var a = mWindow.ActualHeight - 20;
-                window.Height = a > 100 ? a : 840;
+                var height = mWindow.ActualHeight - 20;
+                window.Height = height > 100 ? height : 840;
                 if (window.Width > mWindow.ActualWidth)
                 {
                     window.Width = mWindow.ActualWidth - 20;
@@ -496,8 +496,8 @@ namespace DeviceConfigTool
             if (mWindow != null)
             {
                 // These taller dialogs leave 100px of margin instead of 20.
-                var a = mWindow.ActualHeight - 100;
-                window.Height = a > 100 ? a : 840;
+                var height = mWindow.ActualHeight - 100;
+                window.Height = height > 100 ? height : 840;
                 if (window.Width > mWindow.ActualWidth)
                 {
                     window.Width = mWindow.ActualWidth - 20;
@@ -552,25 +552,25 @@ namespace DeviceConfigTool
             double availH = MainPanel.ActualHeight - 30; // 减去末行 30px
             double sideW = 420;
 
-            // Despite its name, targetW holds the video row height for a 16:9 picture in the width
-            // left of the side column.
-            double targetW = (availW - sideW) * 9.0 / 16.0;
+            // videoH holds the video row height for a 16:9 picture in the width left of the side
+            // column.
+            double videoH = (availW - sideW) * 9.0 / 16.0;
             double resultH = 250; // 结果区最小高度
 
-            // Example: panel 1366x738 gives availH 708 and targetW (1366-420)*9/16 = 532.1; with
-            // 250 for results that exceeds 708, so targetW becomes 458, the video width 814.2 and
+            // Example: panel 1366x738 gives availH 708 and videoH (1366-420)*9/16 = 532.1; with
+            // 250 for results that exceeds 708, so videoH becomes 458, the video width 814.2 and
             // the side column 551.8.
-            if (targetW + resultH > availH)
+            if (videoH + resultH > availH)
             {
-                targetW = availH - resultH;
-                double h = targetW * 16.0 / 9.0;
-                sideW = availW - h; // 右侧随视频高度缩小而等比缩小
+                videoH = availH - resultH;
+                double videoW = videoH * 16.0 / 9.0;
+                sideW = availW - videoW; // 右侧随视频高度缩小而等比缩小
             }
 
             // On very small panels the values go zero or negative and the previous layout is kept.
-            if (targetW > 0 && sideW > 0)
+            if (videoH > 0 && sideW > 0)
             {
-                VideoRow.Height    = new GridLength(targetW);
+                VideoRow.Height    = new GridLength(videoH);
                 SideCol.Width      = new GridLength(sideW);
             }
         }
@@ -596,14 +596,14 @@ namespace DeviceConfigTool
 
             if (app.m_currentDevice.Keys.Any(r => r.IsChanged))
             {
-                var cmd1 = new DeviceCommand();
+                var cmd = new DeviceCommand();
                 // 0 means save only; the SaveParameterEx handler sends no ResetDevice for it.
-                cmd1.Parameters = 0;
-                cmd1.CommandKey = "SaveParameterEx";
-                cmd1.SuccessMessage = "保存参数到设备成功..";
-                cmd1.FailMessage = "保存参数到设备失败..";
-                cmd1.isKeyParameter = false;
-                app.m_currentDevice.SendCommand(cmd1);
+                cmd.Parameters = 0;
+                cmd.CommandKey = "SaveParameterEx";
+                cmd.SuccessMessage = "保存参数到设备成功..";
+                cmd.FailMessage = "保存参数到设备失败..";
+                cmd.isKeyParameter = false;
+                app.m_currentDevice.SendCommand(cmd);
                 return;
             } 
         }
@@ -647,13 +647,13 @@ namespace DeviceConfigTool
                 // it in either case.
                 if (isClick == 1) ShowWait();
 
-                var cmd1 = new DeviceCommand();
-                cmd1.Parameters = isClick;
-                cmd1.CommandKey = "SaveParameterEx";
-                cmd1.SuccessMessage = "保存参数到设备成功..";
-                cmd1.FailMessage = "保存参数到设备失败..";
-                cmd1.isKeyParameter = false;
-                app.m_currentDevice.SendCommand(cmd1);
+                var cmd = new DeviceCommand();
+                cmd.Parameters = isClick;
+                cmd.CommandKey = "SaveParameterEx";
+                cmd.SuccessMessage = "保存参数到设备成功..";
+                cmd.FailMessage = "保存参数到设备失败..";
+                cmd.isKeyParameter = false;
+                app.m_currentDevice.SendCommand(cmd);
                 return;
             } 
         }
@@ -700,16 +700,16 @@ namespace DeviceConfigTool
                     ShowWait();
 
                     var isClick = 0; 
-                    var cmd1 = new DeviceCommand();
+                    var cmd = new DeviceCommand();
                     // No reset after a locale change; IsUpDateUI makes the handler reassign the
                     // device so the UI reloads.
-                    cmd1.Parameters = isClick;
-                    cmd1.CommandKey = "SaveParameterEx";
-                    cmd1.SuccessMessage = "保存参数到设备成功..";
-                    cmd1.FailMessage = "保存参数到设备失败..";
-                    cmd1.isKeyParameter = false;
-                    cmd1.IsUpDateUI = true;
-                    newDevice.SendCommand(cmd1);
+                    cmd.Parameters = isClick;
+                    cmd.CommandKey = "SaveParameterEx";
+                    cmd.SuccessMessage = "保存参数到设备成功..";
+                    cmd.FailMessage = "保存参数到设备失败..";
+                    cmd.isKeyParameter = false;
+                    cmd.IsUpDateUI = true;
+                    newDevice.SendCommand(cmd);
                 }
             }
         }
@@ -722,8 +722,8 @@ namespace DeviceConfigTool
 
             if (mWindow != null)
             {
-                var a = mWindow.ActualHeight - 100;
-                window.Height = a > 100 ? a : 840;
+                var height = mWindow.ActualHeight - 100;
+                window.Height = height > 100 ? height : 840;
                 if (window.Width > mWindow.ActualWidth)
                 {
                     window.Width = mWindow.ActualWidth - 20;
