@@ -43,22 +43,22 @@ namespace DeviceConfigTool.SmartDevice
                         // Entries are matched by the exact Path string, which uses a literal "//"
                         // separator. A path with no matching entry is skipped silently.
                         // FirstOrDefault takes the first entry if two share a path.
-                        ParameterKey _matchParaKey1 = (from r in Parameters where r.Path == "System//TcpipCfg//CommIPAddr" select r).FirstOrDefault<ParameterKey>();
-                        if (_matchParaKey1 != null)
+                        ParameterKey _ipParaKey = (from r in Parameters where r.Path == "System//TcpipCfg//CommIPAddr" select r).FirstOrDefault<ParameterKey>();
+                        if (_ipParaKey != null)
                         {
-                            _matchParaKey1.Value = _basicInfo.Value.szIP;
+                            _ipParaKey.Value = _basicInfo.Value.szIP;
                         }
 
-                        ParameterKey _matchParaKey2 = (from r in Parameters where r.Path == "System//TcpipCfg//CommMask" select r).FirstOrDefault<ParameterKey>();
-                        if (_matchParaKey2 != null)
+                        ParameterKey _maskParaKey = (from r in Parameters where r.Path == "System//TcpipCfg//CommMask" select r).FirstOrDefault<ParameterKey>();
+                        if (_maskParaKey != null)
                         {
-                            _matchParaKey2.Value = _basicInfo.Value.szMask;
+                            _maskParaKey.Value = _basicInfo.Value.szMask;
                         }
 
-                        ParameterKey _matchParaKey3 = (from r in Parameters where r.Path == "System//TcpipCfg//CommGateway" select r).FirstOrDefault<ParameterKey>();
-                        if (_matchParaKey3 != null)
+                        ParameterKey _gatewayParaKey = (from r in Parameters where r.Path == "System//TcpipCfg//CommGateway" select r).FirstOrDefault<ParameterKey>();
+                        if (_gatewayParaKey != null)
                         {
-                            _matchParaKey3.Value = _basicInfo.Value.szGateway;
+                            _gatewayParaKey.Value = _basicInfo.Value.szGateway;
                         }
                         // These identity and version fields are set after the network keys. A
                         // failure above leaves them unchanged.
@@ -234,8 +234,8 @@ namespace DeviceConfigTool.SmartDevice
                     // pnScene is written to the entry only when the call reports success. The
                     // initial 0 is never stored on failure.
                     int pnScene = 0;
-                    bool flag = ISDKDevice.GetAEScene(m_DeviceHandle, ref pnScene);
-                    if (flag)
+                    bool isOK = ISDKDevice.GetAEScene(m_DeviceHandle, ref pnScene);
+                    if (isOK)
                     {
                         ParameterKey _matchParaKey = (from r in Parameters where r.Path == "CamApp//AGCScene" select r).FirstOrDefault<ParameterKey>();
                         if (_matchParaKey != null)
@@ -400,16 +400,16 @@ namespace DeviceConfigTool.SmartDevice
 
                 try
                 {
-                    int nOSD = 0;
-                    // Despite its name, nOSD receives the second stream's H264 bit rate, which
-                    // goes to CamApp//TargetBitRateSecond.
-                    bool flag = ISDKDevice.GetH264SecondBitRate(m_DeviceHandle, ref nOSD);
-                    if (flag)
+                    int secondBitRate = 0;
+                    // secondBitRate receives the second stream's H264 bit rate, which goes to
+                    // CamApp//TargetBitRateSecond.
+                    bool isOK = ISDKDevice.GetH264SecondBitRate(m_DeviceHandle, ref secondBitRate);
+                    if (isOK)
                     {
                         ParameterKey _matchParaKey = (from r in Parameters where r.Path == "CamApp//TargetBitRateSecond" select r).FirstOrDefault<ParameterKey>();
                         if (_matchParaKey != null)
                         {
-                            _matchParaKey.Value = nOSD.ToString();
+                            _matchParaKey.Value = secondBitRate.ToString();
                         }
                     }
                 }
@@ -559,8 +559,8 @@ namespace DeviceConfigTool.SmartDevice
                 videoResolution = 0;
                 try
                 {
-                    bool flag = ISDKDevice.GetAWBWorkMode(m_DeviceHandle, ref workMode);
-                    if (flag)
+                    bool isOK = ISDKDevice.GetAWBWorkMode(m_DeviceHandle, ref workMode);
+                    if (isOK)
                     {
                         ParameterKey _matchParaKey = (from r in Parameters where r.Path == "CamApp//AWBWorkMode" select r).FirstOrDefault<ParameterKey>();
                         if (_matchParaKey != null)
@@ -581,8 +581,8 @@ namespace DeviceConfigTool.SmartDevice
                     // This call gets workMode as the AWB mode just read, not 0. If the call
                     // returns false, workMode may still hold that AWB value, but it is not written
                     // anywhere in that case.
-                    bool flag = ISDKDevice.GetAutoControlCammeraEnable(m_DeviceHandle, ref workMode);
-                    if (flag)
+                    bool isOK = ISDKDevice.GetAutoControlCammeraEnable(m_DeviceHandle, ref workMode);
+                    if (isOK)
                     {
                         ParameterKey _matchParaKey = (from r in Parameters where r.Path == "CamApp//AutoControlAll" select r).FirstOrDefault<ParameterKey>();
                         if (_matchParaKey != null)
@@ -603,8 +603,8 @@ namespace DeviceConfigTool.SmartDevice
                 {
                     // videoResolution is reset to 0 above, and this call is its only reader. The
                     // value is translated before it is stored.
-                    bool flag = ISDKDevice.GetH264Resolution(m_DeviceHandle, ref videoResolution);
-                    if (flag)
+                    bool isOK = ISDKDevice.GetH264Resolution(m_DeviceHandle, ref videoResolution);
+                    if (isOK)
                     {
                         ParameterKey _matchParaKey = (from r in Parameters where r.Path == "CamApp//Resolution" select r).FirstOrDefault<ParameterKey>();
                         if (_matchParaKey != null)

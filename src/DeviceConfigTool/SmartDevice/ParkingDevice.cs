@@ -713,8 +713,8 @@ namespace DeviceConfigTool.SmartDevice
                     case CMD_STOPMJPEGOSD:
                         // The parameter is a boxed int, not a ParameterKey, so no rollback applies
                         // here. A null or any other type makes the cast throw.
-                        int secondNum = (int)dcCommand.Parameters;
-                        isOK = ISDKDevice.SetMJPEGOverlay(m_DeviceHandle, secondNum);
+                        int enable = (int)dcCommand.Parameters;
+                        isOK = ISDKDevice.SetMJPEGOverlay(m_DeviceHandle, enable);
                         break;
                     case CMD_EXTERNSYNCMODE:
                         ParameterKey[] pkLightIO = (ParameterKey[])dcCommand.Parameters;
@@ -943,9 +943,9 @@ namespace DeviceConfigTool.SmartDevice
 						}
 						break;
 					case CMD_RESETDEVICE:
-						// resetSecond is passed straight to the SDK's reset call.
-						int resetSecond = (int)dcCommand.Parameters;
-						isOK = ISDKDevice.ResetDevice(m_DeviceHandle, resetSecond);
+						// resetMode is passed straight to the SDK's reset call.
+						int resetMode = (int)dcCommand.Parameters;
+						isOK = ISDKDevice.ResetDevice(m_DeviceHandle, resetMode);
 						// Recording stops before display here, while the default-restore case
 						// stops display first. Both stop everything only after the SDK accepts the
 						// command.
