@@ -121,8 +121,7 @@ namespace DeviceConfigTool
 
         private void CurrentDevice_NotifyCMDExcuted(object sender, DeviceCommand cmd, bool result)
         {
-            var cmdName = cmd.CommandKey;
-            switch (cmdName)
+            switch (cmd.CommandKey)
             {
                 case "SaveParameterEx":
                     // ParameterizedThreadStart is used only as a one-argument delegate type, so
@@ -699,11 +698,10 @@ namespace DeviceConfigTool
                 {
                     ShowWait();
 
-                    var isClick = 0; 
                     var cmd = new DeviceCommand();
                     // No reset after a locale change; IsUpDateUI makes the handler reassign the
                     // device so the UI reloads.
-                    cmd.Parameters = isClick;
+                    cmd.Parameters = 0;
                     cmd.CommandKey = "SaveParameterEx";
                     cmd.SuccessMessage = "保存参数到设备成功..";
                     cmd.FailMessage = "保存参数到设备失败..";

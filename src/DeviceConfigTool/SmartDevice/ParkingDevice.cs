@@ -798,24 +798,21 @@ namespace DeviceConfigTool.SmartDevice
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = "$" + string.Join("$", values) + "$";
-							filterParameter.Value = tempStr;
+							filterParameter.Value = "$" + string.Join("$", values) + "$";
 							filterParameter.SaveParameterKey();
 						}
 						filterParameter = Parameters.FirstOrDefault(r=>r.Path == "HvDsp//FilterRule//Replace");
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = "$" + string.Join("$", values) + "$";
-							filterParameter.Value = tempStr;
+							filterParameter.Value = "$" + string.Join("$", values) + "$";
 							filterParameter.SaveParameterKey();
 						}
 						filterParameter = Parameters.FirstOrDefault(r=>r.Path == "HvDsp//FilterRule//Leach");
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = "$" + string.Join("$", values) + "$";
-							filterParameter.Value = tempStr;
+							filterParameter.Value = "$" + string.Join("$", values) + "$";
 							filterParameter.SaveParameterKey();
 						}
 						
@@ -838,24 +835,21 @@ namespace DeviceConfigTool.SmartDevice
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{"$"}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = string.Join(Environment.NewLine, values);
-							filterParameter.Value = tempStr;
+							filterParameter.Value = string.Join(Environment.NewLine, values);
 							filterParameter.SaveParameterKey();
 						}
 						filterParameter = Parameters.FirstOrDefault(r=>r.Path == "HvDsp//FilterRule//Replace");
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{"$"}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = string.Join(Environment.NewLine, values);
-							filterParameter.Value = tempStr;
+							filterParameter.Value = string.Join(Environment.NewLine, values);
 							filterParameter.SaveParameterKey();
 						}
 						filterParameter = Parameters.FirstOrDefault(r=>r.Path == "HvDsp//FilterRule//Leach");
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{"$"}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = string.Join(Environment.NewLine, values);
-							filterParameter.Value = tempStr;
+							filterParameter.Value = string.Join(Environment.NewLine, values);
 							filterParameter.SaveParameterKey();
 						}
 						#endregion
