@@ -472,7 +472,7 @@ namespace DeviceConfigTool.CommonUtilityTool
                 byte[] heartbeatPacket = new byte[12];
                 // Header fields are written in machine byte order by BitConverter, the same order
                 // ProcessPacket reads with.
-                BitConverter.GetBytes(0xFFFF0001u).CopyTo(heartbeatPacket, 0);                         // CommandID
+                BitConverter.GetBytes((uint)CommandIDTypeEnum.HEART_BEAT).CopyTo(heartbeatPacket, 0);  // CommandID
                 BitConverter.GetBytes((uint)0).CopyTo(heartbeatPacket, 4);                             // InfoLen = 0
                 BitConverter.GetBytes((uint)0).CopyTo(heartbeatPacket, 8);                             // PicLen = 0
 
@@ -627,7 +627,7 @@ namespace DeviceConfigTool.CommonUtilityTool
             // 回复心跳包：命令ID 0xFFFF0001，InfoLen 原样返回，PicLen=0
             byte[] responsePacket = new byte[12];
             // Uses the same command id as the client's own heartbeat in SendHeartbeat.
-            BitConverter.GetBytes(0xFFFF0001u).CopyTo(responsePacket, 0);
+            BitConverter.GetBytes((uint)CommandIDTypeEnum.HEART_BEAT).CopyTo(responsePacket, 0);
             BitConverter.GetBytes(infoLen).CopyTo(responsePacket, 4);                             // InfoLen
             BitConverter.GetBytes((uint)0).CopyTo(responsePacket, 8);                             // PicLen = 0
 
