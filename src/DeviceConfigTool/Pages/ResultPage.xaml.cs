@@ -305,7 +305,7 @@ namespace DeviceConfigTool.Pages
                     // The whole table is read on every notification and filtered in memory.
                     DeviceManageDataSet.PlateResultDataTable plateTable = db.QueryPlateResult("", "", "", "", "", "", null, null);
 
-                    // 【Linq 重构】过滤并按时间正序排列
+                    // 过滤并按时间正序排列
                     var newRows = plateTable
                         .Where(r => r.AddDate > _lastLoadTime)
                         .OrderBy(r => r.AddDate);
