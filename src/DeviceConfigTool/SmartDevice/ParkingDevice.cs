@@ -713,8 +713,8 @@ namespace DeviceConfigTool.SmartDevice
                     case CMD_STOPMJPEGOSD:
                         // The parameter is a boxed int, not a ParameterKey, so no rollback applies
                         // here. A null or any other type makes the cast throw.
-                        int secondNum = (int)dcCommand.Parameters;
-                        isOK = ISDKDevice.SetMJPEGOverlay(m_DeviceHandle, secondNum);
+                        int enable = (int)dcCommand.Parameters;
+                        isOK = ISDKDevice.SetMJPEGOverlay(m_DeviceHandle, enable);
                         break;
                     case CMD_EXTERNSYNCMODE:
                         ParameterKey[] pkLightIO = (ParameterKey[])dcCommand.Parameters;
@@ -798,24 +798,21 @@ namespace DeviceConfigTool.SmartDevice
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = "$" + string.Join("$", values) + "$";
-							filterParameter.Value = tempStr;
+							filterParameter.Value = "$" + string.Join("$", values) + "$";
 							filterParameter.SaveParameterKey();
 						}
 						filterParameter = Parameters.FirstOrDefault(r=>r.Path == "HvDsp//FilterRule//Replace");
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = "$" + string.Join("$", values) + "$";
-							filterParameter.Value = tempStr;
+							filterParameter.Value = "$" + string.Join("$", values) + "$";
 							filterParameter.SaveParameterKey();
 						}
 						filterParameter = Parameters.FirstOrDefault(r=>r.Path == "HvDsp//FilterRule//Leach");
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = "$" + string.Join("$", values) + "$";
-							filterParameter.Value = tempStr;
+							filterParameter.Value = "$" + string.Join("$", values) + "$";
 							filterParameter.SaveParameterKey();
 						}
 						
@@ -838,24 +835,21 @@ namespace DeviceConfigTool.SmartDevice
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{"$"}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = string.Join(Environment.NewLine, values);
-							filterParameter.Value = tempStr;
+							filterParameter.Value = string.Join(Environment.NewLine, values);
 							filterParameter.SaveParameterKey();
 						}
 						filterParameter = Parameters.FirstOrDefault(r=>r.Path == "HvDsp//FilterRule//Replace");
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{"$"}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = string.Join(Environment.NewLine, values);
-							filterParameter.Value = tempStr;
+							filterParameter.Value = string.Join(Environment.NewLine, values);
 							filterParameter.SaveParameterKey();
 						}
 						filterParameter = Parameters.FirstOrDefault(r=>r.Path == "HvDsp//FilterRule//Leach");
 						if(filterParameter != null && !string.IsNullOrWhiteSpace(filterParameter.Value))
 						{
 							string[] values = filterParameter.Value.Trim().Split(new string[]{"$"}, StringSplitOptions.RemoveEmptyEntries);
-							string tempStr = string.Join(Environment.NewLine, values);
-							filterParameter.Value = tempStr;
+							filterParameter.Value = string.Join(Environment.NewLine, values);
 							filterParameter.SaveParameterKey();
 						}
 						#endregion
@@ -943,9 +937,9 @@ namespace DeviceConfigTool.SmartDevice
 						}
 						break;
 					case CMD_RESETDEVICE:
-						// resetSecond is passed straight to the SDK's reset call.
-						int resetSecond = (int)dcCommand.Parameters;
-						isOK = ISDKDevice.ResetDevice(m_DeviceHandle, resetSecond);
+						// resetMode is passed straight to the SDK's reset call.
+						int resetMode = (int)dcCommand.Parameters;
+						isOK = ISDKDevice.ResetDevice(m_DeviceHandle, resetMode);
 						// Recording stops before display here, while the default-restore case
 						// stops display first. Both stop everything only after the SDK accepts the
 						// command.
