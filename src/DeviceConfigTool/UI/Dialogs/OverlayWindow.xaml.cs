@@ -24,7 +24,7 @@ namespace DeviceConfigTool.UI.Dialogs
         {
             InitializeComponent();
 
-            // ✅ 保存变量即可
+            // 保存变量即可
             m_LaneConfig = config;
             m_PercentageConfig = PercentageConfig;
             // Mouse up is handled on the window in preview so a drag ends even if the pointer is
@@ -54,7 +54,7 @@ namespace DeviceConfigTool.UI.Dialogs
         /// </summary>
         private void OverlayWindow_MouseMove(object sender, MouseEventArgs e)
         {
-            // ✅ 只有触发线拖动时，才反向更新配置
+            // 只有触发线拖动时，才反向更新配置
             if (ExitLine.IsDragging)
             {
                 // The trigger line is stored as percentages of the canvas. A zero size during

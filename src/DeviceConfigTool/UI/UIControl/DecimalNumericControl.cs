@@ -13,7 +13,7 @@ namespace DeviceConfigTool.UI.UIControl
         {
             InitializeComponent();
             
-            // 🔴 核心优化：在初始化时确保读取到了 ParameterData 依赖属性
+            // 在初始化时确保读取到了 ParameterData 依赖属性
             this.Loaded += (s, e) => RefreshButtons();
         }
 
@@ -90,7 +90,7 @@ namespace DeviceConfigTool.UI.UIControl
                 decimal.TryParse(GetReflectProp(ParameterData, "Min"), out minVal);
             }
 
-            // 2. 🔴 自动校验：如果输入值超出范围，直接拉回边界，不报警告
+            // 2. 自动校验：如果输入值超出范围，直接拉回边界，不报警告
             if (decimal.TryParse(newValue, out decimal parsedVal))
             {
                 // Max is applied before Min, so if Min exceeds Max the result is Min.

@@ -119,7 +119,7 @@ namespace DeviceConfigTool.UI.UIControl
             // drag is in progress.
             this.MouseLeftButtonUp += (s, e) => StopDrag();
             
-            // 🔴 双重保险：如果鼠标捕获丢失（比如按了下方的按钮），强制结束拖拽
+            // 双重保险：如果鼠标捕获丢失（比如按了下方的按钮），强制结束拖拽
             this.LostMouseCapture += (s, e) => StopDrag();
             
             LabelBorder.MouseLeftButtonDown += (s, e) => {

@@ -27,7 +27,7 @@ namespace DeviceConfigTool.UI.ViewModel
 
                 if (isArabic)
                 {
-                    // 方案 A: 插入左到右标记 (LRM, U+200E) 强制每个字符独立并从左向右顺序显示
+                    // 插入左到右标记 (LRM, U+200E) 强制每个字符独立并从左向右顺序显示
                     string cleaned = new string(value.Where(c => (c >= 0x0600 && c <= 0x06FF) || char.IsLetterOrDigit(c)).ToArray());
                     // Characters outside that block that are not letters or digits are dropped,
                     // then an LRM follows each kept character so the plate reads left to right.

@@ -62,7 +62,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
 
             this.DataContext = this;
 
-            // 1. 只有当 m_strCustomName 有内容时，才向 excCMD 添加获取指令
+            // 只有当 m_strCustomName 有内容时，才向 excCMD 添加获取指令
             if (m_strCustomName.Length > 0) {
                 var currentApp = (App)Application.Current;
                 if (currentApp.m_currentDevice != null)
@@ -114,7 +114,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
             if (dispatcher == null || dispatcher.HasShutdownStarted) return;
 
             if (cmd == null) return;
-            // 2. 改为 BeginInvoke 异步执行
+            // BeginInvoke 异步执行
             dispatcher.BeginInvoke(new Action(() =>
             {
                 if (Application.Current == null) return; // 要确保资源释放
@@ -174,7 +174,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
                 SafeUpdate(this.WSPlatformAddr, "CloudSpace.StdPro.WebSocketAddr");
                 SafeUpdate(this.WSImgPlatformAddr, "CloudSpace.StdPro.HttpServerUrl");
 
-                // 3. 强制 UI 刷新技巧 (针对 DataContext=this)
+                // 强制 UI 刷新技巧 (针对 DataContext=this)
                 this.DataContext = null;
                 this.DataContext = this;
 
