@@ -148,9 +148,9 @@ namespace DeviceConfigTool.UI.UIControl
         /// Reads a public property by name from any object, so ParameterData needs no shared type.
         /// Returns null when the object, the property or its value is null.
         /// </summary>
-        private string GetReflectProp(object obj, string name)
+        private string GetReflectProp(object target, string name)
         {
-            return obj?.GetType().GetProperty(name)?.GetValue(obj)?.ToString();
+            return target?.GetType().GetProperty(name)?.GetValue(target)?.ToString();
         }
     }
 }

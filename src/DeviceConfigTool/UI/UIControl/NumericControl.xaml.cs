@@ -82,17 +82,17 @@ namespace DeviceConfigTool.UI.UIControl
             if (ParameterData != null)
             {
                 // Using a helper to access properties defensively
-                string btnFmt = GetPropertyValue(ParameterData, "Max");
-                string fieldFmt = GetPropertyValue(ParameterData, "Min");
+                string maxStr = GetPropertyValue(ParameterData, "Max");
+                string minStr = GetPropertyValue(ParameterData, "Min");
 
-                if (int.TryParse(btnFmt, out int maxLimit))
+                if (int.TryParse(maxStr, out int maxLimit))
                 {
                     // A step that would leave the range is dropped, not clamped, so the value
                     // stays put. With Max 10 and value 10, plus leaves 10.
                     if (nextVal > maxLimit) return;
                 }
 
-                if (int.TryParse(fieldFmt, out int minLimit))
+                if (int.TryParse(minStr, out int minLimit))
                 {
                     if (nextVal < minLimit) return;
                 }
@@ -146,10 +146,10 @@ namespace DeviceConfigTool.UI.UIControl
             GetBindingExpression(ValueProperty)?.UpdateSource();
         }
 
-        private string GetPropertyValue(object obj, string propName)
+        private string GetPropertyValue(object target, string propName)
         {
             // A missing property or a null value yields an empty string, which fails int.TryParse.
-            return obj.GetType().GetProperty(propName)?.GetValue(obj)?.ToString() ?? string.Empty;
+            return target.GetType().GetProperty(propName)?.GetValue(target)?.ToString() ?? string.Empty;
         }
         // --- Event Handlers ---
         private void OnIncrement(object sender, RoutedEventArgs e)
