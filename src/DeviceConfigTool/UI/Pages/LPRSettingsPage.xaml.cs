@@ -296,13 +296,13 @@ namespace DeviceConfigTool.UI.Pages
         {
             // PriorCountry is a '|'-separated list of algName values, e.g. "A|B". It is matched
             // against each country's algName.
-            var full_countries = strPriorCountry
+            var priorCountries = strPriorCountry
             .Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries)
             .ToHashSet();
             this.cbSelectRegionHandle.Items.Clear();
             var lstAllCountries = new List<TagSelectControlModel>();
             var lstSelectedCountries = new List<TagSelectControlModel>();
-            int flagSelectIndex = iselectedIndex;
+            int selectedRegionIndex = iselectedIndex;
             for (int i = 0; i < items.Count; i++)
             {
                 var item = (JObject)items[i];
@@ -326,11 +326,11 @@ namespace DeviceConfigTool.UI.Pages
                         var countryName = country["name"]?.ToString();
                         var countryAlgName = country["algName"]?.ToString();
 
-                        if (full_countries.Contains(countryAlgName))
+                        if (priorCountries.Contains(countryAlgName))
                         {
                             // 第一个已选国家所在的区域为准（区域 0 也算）
-                            if (flagSelectIndex == 0 && lstSelectedCountries.Count == 0)
-                                flagSelectIndex = i;
+                            if (selectedRegionIndex == 0 && lstSelectedCountries.Count == 0)
+                                selectedRegionIndex = i;
                             // Selected countries are gathered from every region, while the menu
                             // below lists only the countries of the chosen region.
                             lstSelectedCountries.Add(new TagSelectControlModel { Name = country["name"]?.ToString(), Value = country["algName"]?.ToString() });
@@ -341,15 +341,15 @@ namespace DeviceConfigTool.UI.Pages
             for (int i = 0; i < items.Count; i++)
             {
                 var item = (JObject)items[i];
-                var country_s = item["country"] as JArray;
-                if (country_s != null)
+                var countries = item["country"] as JArray;
+                if (countries != null)
                 {
-                    foreach (JObject country in country_s)
+                    foreach (JObject country in countries)
                     {
                         var countryName = country["name"]?.ToString();
                         var countryAlgName = country["algName"]?.ToString();
 
-                        if (flagSelectIndex == i)
+                        if (selectedRegionIndex == i)
                         {
                             lstAllCountries.Add(new TagSelectControlModel { Name = country["name"]?.ToString(), Value = country["algName"]?.ToString() });
                         }
@@ -362,7 +362,7 @@ namespace DeviceConfigTool.UI.Pages
                 // Setting SelectedIndex raises cbSelectRegionHandle_SelectionChanged. That handler
                 // rebuilds the menu from _strOverseasSelectRegion, so the field must be assigned
                 // before this method runs.
-                this.cbSelectRegionHandle.SelectedIndex = flagSelectIndex;
+                this.cbSelectRegionHandle.SelectedIndex = selectedRegionIndex;
             }
             TagSeletCountry.UpdateAddSelectMenu(lstAllCountries);
             TagSeletCountry.SetSelectedItems(lstSelectedCountries);
@@ -391,10 +391,10 @@ namespace DeviceConfigTool.UI.Pages
                 var items = JArray.Parse(_strOverseasSelectRegion);
                 for (int i = 0; i < items.Count; i++)
                 {
-                    var country_s = (items[i] as JObject)["country"] as JArray;
-                    if (country_s != null)
+                    var countries = (items[i] as JObject)["country"] as JArray;
+                    if (countries != null)
                     {
-                        foreach (JObject country in country_s)
+                        foreach (JObject country in countries)
                         {
                             var countryName = country["name"]?.ToString();
                             var countryAlgName = country["algName"]?.ToString();
@@ -482,16 +482,16 @@ namespace DeviceConfigTool.UI.Pages
             _isInternalUpdating = true;
             try
             {
-                var stats = new[] { CmbPriority1, CmbPriority2, CmbPriority3 };
+                var combos = new[] { CmbPriority1, CmbPriority2, CmbPriority3 };
 
                 // 互斥
                 for (int i = 0; i < 3; i++)
                 {
-                    if (i != changedIndex && stats[i].SelectedValue?.ToString() == newValue)
+                    if (i != changedIndex && combos[i].SelectedValue?.ToString() == newValue)
                     {
                         // If the changed combo had no cached value yet, oldValue is null and the
                         // other combo is cleared.
-                        stats[i].SelectedValue = oldValue;
+                        combos[i].SelectedValue = oldValue;
                         _lastValues[i] = oldValue;
                         // Only one other combo is adjusted, which is enough as long as the three
                         // values are distinct.

@@ -169,7 +169,7 @@ namespace DeviceConfigTool.UI.Pages
             if (parts.Length != 4) return false;
             // Each of the four parts must be a decimal value from 0 to 255, matching the dotted
             // form that CalculateEndIp splits.
-            return parts.All(part => int.TryParse(part, out int num) && num >= 0 && num <= 255);
+            return parts.All(part => int.TryParse(part, out int octet) && octet >= 0 && octet <= 255);
         }
 
         /// <summary>

@@ -193,12 +193,12 @@ namespace DeviceConfigTool.UI.Pages
             {
                 // A missing serial number counts as empty, which matches neither marker, so all
                 // COM0 speeds stay visible.
-                string sn2 = _device.DeviceSN ?? "";
+                string sn = _device.DeviceSN ?? "";
                 // A serial number containing either marker, in any letter case, hides every COM0
                 // speed item. Any other serial number shows them again, so switching devices
                 // restores the full list.
-                if (sn2.IndexOf("YCOPCMD", StringComparison.OrdinalIgnoreCase) >= 0
-                    || sn2.IndexOf("COPCMD", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (sn.IndexOf("YCOPCMD", StringComparison.OrdinalIgnoreCase) >= 0
+                    || sn.IndexOf("COPCMD", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     this.COM0Item4800.Visibility = System.Windows.Visibility.Collapsed;
                     this.COM0Item9600.Visibility = System.Windows.Visibility.Collapsed;
