@@ -167,11 +167,11 @@ namespace DeviceConfigTool.UI.Dialogs
         /// logged and the dictionary keeps its previous entries. An element that is not an object
         /// throws part-way, leaving the entries added so far.
         /// </summary>
-        private void OnUpDatePlatformDict(string strVal)
+        private void OnUpDatePlatformDict(string json)
         {
             try
             {
-                JArray jsonArray = JArray.Parse(strVal);
+                JArray jsonArray = JArray.Parse(json);
                 // Cleared only after a successful parse, so bad input does not wipe the previous
                 // list.
                 _platformDict.Clear();
@@ -289,13 +289,13 @@ namespace DeviceConfigTool.UI.Dialogs
 
                 // An item not in the dictionary, for example after a list reload, leaves the text
                 // and popup unchanged.
-                if (_platformDict.TryGetValue(selectedKey, out string Value))
+                if (_platformDict.TryGetValue(selectedKey, out string platformType))
                 {
                     txtPlatformCode.Text = selectedKey;
                     popSelection.IsOpen = false;
 
                     // --- 执行业务逻辑 ---
-                    ExecuteBusinessLogic(selectedKey, Value);
+                    ExecuteBusinessLogic(selectedKey, platformType);
                 }
                 txtPlatformCode.Focus();
                 // Puts the caret at the end so typing continues after the chosen name.
@@ -369,11 +369,11 @@ namespace DeviceConfigTool.UI.Dialogs
             }
         }
 
-        private void ExecuteBusinessLogic(string selectedKey, string vValue)
+        private void ExecuteBusinessLogic(string selectedKey, string platformType)
         {
             // Any type other than these four is ignored, so the selection fills the text box but
             // switches no tab. 当前模式隐藏的页签也不切换、不加载。
-            switch (vValue)
+            switch (platformType)
             {
                 case "MQTT":
                     this.MainTabControl.SelectedItem = this.TabMQTT;
@@ -397,7 +397,7 @@ namespace DeviceConfigTool.UI.Dialogs
                     FrameHTTP.Navigate(new StandardHTTPPage(selectedKey));
                     break;
             }
-            System.Console.WriteLine($"准备处理 {selectedKey} Value: {vValue}");
+            System.Console.WriteLine($"准备处理 {selectedKey} Value: {platformType}");
         }
         #endregion
 
@@ -428,14 +428,14 @@ namespace DeviceConfigTool.UI.Dialogs
         }
 
         /// <summary>
-        /// Walks the visual tree from obj up to the root; a null start returns false.
+        /// Walks the visual tree from element up to the root; a null start returns false.
         /// </summary>
-        private bool IsTargetChild<T>(DependencyObject obj) where T : DependencyObject
+        private bool IsTargetChild<T>(DependencyObject element) where T : DependencyObject
         {
-            while (obj != null)
+            while (element != null)
             {
-                if (obj is T) return true;
-                obj = VisualTreeHelper.GetParent(obj);
+                if (element is T) return true;
+                element = VisualTreeHelper.GetParent(element);
             }
             return false;
         }

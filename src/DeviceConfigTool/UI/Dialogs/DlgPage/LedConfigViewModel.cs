@@ -138,11 +138,11 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
                     // Property names must be integers ("1", "2"), since they are parsed into
                     // Index. Entries are added in the order the JSON lists them.
                     string index = prop.Name;
-                    JObject obj = (JObject)prop.Value;
+                    JObject itemData = (JObject)prop.Value;
 
                     // 特殊处理颜色 (存的是 R:255, G:255)
                     // 解析 color 节点
-                    JToken colorObj = obj["color"];
+                    JToken colorObj = itemData["color"];
                     // 默认值处理
                     string colorTag = "0";
                     // Every entry needs a color object with R and G. A missing one throws, which
@@ -161,18 +161,18 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
                     IdleItem item = new IdleItem
                     {
                         Index = int.Parse(index),
-                        IsEnabled = (int)obj["enable"] == 1,
-                        TextContent = (string)obj["text"],
+                        IsEnabled = (int)itemData["enable"] == 1,
+                        TextContent = (string)itemData["text"],
 
                         // 直接对应 Combo 的 Tag
-                        FontTag = obj["font_index"]?.ToString(),      // int转string匹配 Tag
+                        FontTag = itemData["font_index"]?.ToString(),      // int转string匹配 Tag
                         ColorTag = colorTag,                          // 已解析
-                        DisplayModeTag = obj["display_mode"]?.ToString(),
+                        DisplayModeTag = itemData["display_mode"]?.ToString(),
 
-                        StayTime = (int)obj["duration"],
+                        StayTime = (int)itemData["duration"],
 
-                        ShowCount = (int)obj["repeat_count"],
-                        Speed = (int)obj["speed"],
+                        ShowCount = (int)itemData["repeat_count"],
+                        Speed = (int)itemData["speed"],
                     };
                     Items.Add(item);
                 }

@@ -171,18 +171,18 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
                                 // Each row is one comma-separated string: plate, numeric type,
                                 // type name, expiry date. Rows with fewer than four fields are
                                 // skipped.
-                                string items = item.ToString();
+                                string rowStr = item.ToString();
 
-                                string[] arrays = items.Split(',');
+                                string[] columns = rowStr.Split(',');
 
-                                if (arrays.Length >= 4) 
+                                if (columns.Length >= 4) 
                                 {
                                     FixedCarList.Add(new FixedCarItem
                                     {
-                                        Plate = arrays[0],
-                                        Type = int.Parse(arrays[1]),
-                                        TypeName = arrays[2],
-                                        ExpireDate = arrays[3].Replace("\r", " ")
+                                        Plate = columns[0],
+                                        Type = int.Parse(columns[1]),
+                                        TypeName = columns[2],
+                                        ExpireDate = columns[3].Replace("\r", " ")
                                     });
                                 }
                             }
