@@ -333,18 +333,18 @@ namespace DeviceConfigTool.UI.ViewModel
             dlg.Multiselect = false;
             if (dlg.ShowDialog() == true)
             {
-                string csvFilePath = dlg.FileName;
-                Console.WriteLine($"[导入白名单] 已选择文件路径: {csvFilePath}");
+                string filePath = dlg.FileName;
+                Console.WriteLine($"[导入白名单] 已选择文件路径: {filePath}");
                 // Dispatch is by the actual extension, so a file of the other type typed into the
                 // dialog is still imported by its own parser.
-                string fileExtension = System.IO.Path.GetExtension(csvFilePath).ToLower();
+                string fileExtension = System.IO.Path.GetExtension(filePath).ToLower();
                 switch (fileExtension)
                 {
                     case ".csv":
-                        importCSVFile(csvFilePath);
+                        importCSVFile(filePath);
                         break;
                     case ".xlsx":
-                        importExcelData(csvFilePath);
+                        importExcelData(filePath);
                         break;
                     default:
                         MessageDlg.Show(string.Format(App.GetResourceText("不支持的文件格式"), fileExtension));break;
@@ -752,12 +752,12 @@ namespace DeviceConfigTool.UI.ViewModel
                 string ipStr = dev.IPAddress;
                 if (!string.IsNullOrEmpty(mac) && !string.IsNullOrEmpty(ipStr))
                 {
-                    DeviceCommand resetIniCmd = new DeviceCommand();
-                    resetIniCmd.CommandKey = "DownloadIniFile";
-                    resetIniCmd.Parameters = new List<string> { mac, iniFolder }.ToArray();
-                    resetIniCmd.SuccessMessage = App.GetResourceText("下载INI完成");
-                    resetIniCmd.FailMessage = App.GetResourceText("下载INI失败");
-                    m_Manager.ExcuteCommand(resetIniCmd);
+                    DeviceCommand downloadIniCmd = new DeviceCommand();
+                    downloadIniCmd.CommandKey = "DownloadIniFile";
+                    downloadIniCmd.Parameters = new List<string> { mac, iniFolder }.ToArray();
+                    downloadIniCmd.SuccessMessage = App.GetResourceText("下载INI完成");
+                    downloadIniCmd.FailMessage = App.GetResourceText("下载INI失败");
+                    m_Manager.ExcuteCommand(downloadIniCmd);
                     dev.CmdResMsg = App.GetResourceText("开始下载INI");
                     Console.WriteLine("开始下载INI:" + ipStr);
                 }
@@ -918,12 +918,12 @@ namespace DeviceConfigTool.UI.ViewModel
                 string ipStr = dev.IPAddress;
                 if (!string.IsNullOrEmpty(mac) && !string.IsNullOrEmpty(ipStr))
                 {
-                    DeviceCommand Restore2Default = new DeviceCommand();
-                    Restore2Default.CommandKey = SeltedexDevice.CMD_SETTIME;
-                    Restore2Default.Parameters = new List<string> { mac, ipStr }.ToArray();
-                    Restore2Default.SuccessMessage = App.GetResourceText("同步时间下发完成");
-                    Restore2Default.FailMessage = App.GetResourceText("同步时间失败");
-                    m_Manager.ExcuteCommand(Restore2Default);
+                    DeviceCommand syncTimeCmd = new DeviceCommand();
+                    syncTimeCmd.CommandKey = SeltedexDevice.CMD_SETTIME;
+                    syncTimeCmd.Parameters = new List<string> { mac, ipStr }.ToArray();
+                    syncTimeCmd.SuccessMessage = App.GetResourceText("同步时间下发完成");
+                    syncTimeCmd.FailMessage = App.GetResourceText("同步时间失败");
+                    m_Manager.ExcuteCommand(syncTimeCmd);
                     dev.CmdResMsg = App.GetResourceText("开始同步时间");
                     Console.WriteLine("开始同步时间:" + ipStr);
                 }
