@@ -329,7 +329,7 @@ namespace DeviceConfigTool.UI.Dialogs
         private void MainTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // 确保事件是来自顶层 TabControl 的
-            if (e.Source != (object)this.MainTabControl) return;
+            if (e.Source != this.MainTabControl) return;
 
             if (this.MainTabControl.SelectedItem is TabItem selectedTab)
             {
@@ -423,7 +423,7 @@ namespace DeviceConfigTool.UI.Dialogs
                     RoutedEvent = UIElement.MouseWheelEvent,
                     Source = sender
                 };
-                (((Control)sender).Parent as UIElement)?.RaiseEvent(eventArg as RoutedEventArgs);
+                (((Control)sender).Parent as UIElement)?.RaiseEvent(eventArg);
             }
         }
 

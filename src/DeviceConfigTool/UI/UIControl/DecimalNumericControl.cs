@@ -19,7 +19,7 @@ namespace DeviceConfigTool.UI.UIControl
 
         public object ParameterData
         {
-            get { return (object)GetValue(ParameterDataProperty); }
+            get { return GetValue(ParameterDataProperty); }
             set { SetValue(ParameterDataProperty, value); }
         }
         public static readonly DependencyProperty ParameterDataProperty =
