@@ -206,8 +206,7 @@ namespace DeviceConfigTool.UI.ViewModel
         {
             DeviceCommand cmd = new DeviceCommand();
             cmd.CommandKey = "SearchDevice";
-            string param = string.Empty;
-            cmd.Parameters = param;
+            cmd.Parameters = string.Empty;
             m_Manager.ExcuteCommand(cmd);
             Devices.Clear();
             List<DeviceInfo> onlineinfo = m_Manager.OnlineDevices;
@@ -445,8 +444,7 @@ namespace DeviceConfigTool.UI.ViewModel
                         DeviceCommand upLoadWhiteList = new DeviceCommand();
                         upLoadWhiteList.CommandKey = "UploadWhiteList";
                         upLoadWhiteList.Parameters = new string[] { mac, whitelist };
-                        string successMssg = string.Format(App.GetResourceText("上传白名单完成"), cnt);
-                        upLoadWhiteList.SuccessMessage = successMssg;
+                        upLoadWhiteList.SuccessMessage = string.Format(App.GetResourceText("上传白名单完成"), cnt);
                         upLoadWhiteList.FailMessage = App.GetResourceText("上传白名单失败");
                         m_Manager.ExcuteCommand(upLoadWhiteList);
                         dev.CmdResMsg = App.GetResourceText("开始上传白名单");
@@ -614,8 +612,7 @@ namespace DeviceConfigTool.UI.ViewModel
                         DeviceCommand upLoadWhiteList = new DeviceCommand();
                         upLoadWhiteList.CommandKey = "UploadWhiteList";
                         upLoadWhiteList.Parameters = new List<string> { mac, combinedString }.ToArray();
-                        string successMssg = string.Format(App.GetResourceText("上传白名单完成"), cnt);
-                        upLoadWhiteList.SuccessMessage = successMssg;
+                        upLoadWhiteList.SuccessMessage = string.Format(App.GetResourceText("上传白名单完成"), cnt);
                         upLoadWhiteList.FailMessage = App.GetResourceText("上传白名单失败");
                         m_Manager.ExcuteCommand(upLoadWhiteList);
                         dev.CmdResMsg = App.GetResourceText("开始上传白名单");
