@@ -177,7 +177,7 @@ namespace DeviceConfigTool.UI.Pages
                         // Only the action that changes the current mode stays enabled: Open while
                         // fleet mode is off, Close while it is on.
                         btOpenFleetMode.IsEnabled = !isFleetMode;
-                        btCloseFleetMode.IsEnabled = isFleetMode ? true : false;
+                        btCloseFleetMode.IsEnabled = isFleetMode;
 
                         string strState = isFleetMode ? "打开" : "关闭";
                         // The state text is used as a resource key; when no resource carries it,

@@ -70,7 +70,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
             }
             // The bindings resolve against this page's key properties, so the page is its own data
             // context.
-            this.DataContext = (this);
+            this.DataContext = this;
         }
 
         private void Page_Unloaded(object sender, RoutedEventArgs e)
@@ -81,7 +81,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
                 (Application.Current as App).m_currentDevice.NotifyCMDExcuted -= CurrentDevice_NotifyCMDExcuted;
                 _device = null;
             }
-            this.DataContext = (null);
+            this.DataContext = null;
         }
 
         /// <summary>
