@@ -124,14 +124,14 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
 
             Task.Run(() =>
             {
-                string queryplate = string.Empty;
+                string carInfoJson = string.Empty;
                 try
                 {
-                    ResultInfo result = ((ParkingDevice)_device)?.GetCarInfo(pageIndex, searchPlate, ref queryplate);
+                    ResultInfo result = ((ParkingDevice)_device)?.GetCarInfo(pageIndex, searchPlate, ref carInfoJson);
 
                     // No device, a failed call or an empty reply all show an empty list and a
                     // total of 0.
-                    if (result == null || !result.Success || string.IsNullOrEmpty(queryplate))
+                    if (result == null || !result.Success || string.IsNullOrEmpty(carInfoJson))
                     {
                         // The collections are bound to the grids, so they are only changed on the
                         // UI thread.
@@ -145,7 +145,7 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
                         return;
                     }
 
-                    var json = JObject.Parse(queryplate);
+                    var json = JObject.Parse(carInfoJson);
 
                     _totalCount = (int?)json["total"] ?? 0;
                     // For example, 120 records at 50 per page gives 3 pages. A total of 0 gives 0
@@ -246,16 +246,16 @@ namespace DeviceConfigTool.UI.Dialogs.DlgPage
                 PassRulesList.Clear();
                 return;
             }
-            string status = string.Empty;
-            ResultInfo result = ((ParkingDevice)_device).GetPassRuler(1, ref status);
+            string ruleJson = string.Empty;
+            ResultInfo result = ((ParkingDevice)_device).GetPassRuler(1, ref ruleJson);
             // An empty reply counts as a failure, like an unsuccessful call.
-            if (!result.Success || status.Length == 0) 
+            if (!result.Success || ruleJson.Length == 0) 
             {
                 ExecuteResultWindow.Show("执行失败", false);
                 return;
             }
 
-            ParsePassRuleJson(status);
+            ParsePassRuleJson(ruleJson);
         }
 
         private void ParsePassRuleJson(string jsonStr)
