@@ -13,13 +13,13 @@ namespace DeviceConfigTool.UI.UIControl
         {
             InitializeComponent();
             
-            // 🔴 核心优化：在初始化时确保读取到了 ParameterData 依赖属性
+            // 在初始化时确保读取到了 ParameterData 依赖属性
             this.Loaded += (s, e) => RefreshButtons();
         }
 
         public object ParameterData
         {
-            get { return (object)GetValue(ParameterDataProperty); }
+            get { return GetValue(ParameterDataProperty); }
             set { SetValue(ParameterDataProperty, value); }
         }
         public static readonly DependencyProperty ParameterDataProperty =
@@ -90,7 +90,7 @@ namespace DeviceConfigTool.UI.UIControl
                 decimal.TryParse(GetReflectProp(ParameterData, "Min"), out minVal);
             }
 
-            // 2. 🔴 自动校验：如果输入值超出范围，直接拉回边界，不报警告
+            // 2. 自动校验：如果输入值超出范围，直接拉回边界，不报警告
             if (decimal.TryParse(newValue, out decimal parsedVal))
             {
                 // Max is applied before Min, so if Min exceeds Max the result is Min.
@@ -148,9 +148,9 @@ namespace DeviceConfigTool.UI.UIControl
         /// Reads a public property by name from any object, so ParameterData needs no shared type.
         /// Returns null when the object, the property or its value is null.
         /// </summary>
-        private string GetReflectProp(object obj, string name)
+        private string GetReflectProp(object target, string name)
         {
-            return obj?.GetType().GetProperty(name)?.GetValue(obj)?.ToString();
+            return target?.GetType().GetProperty(name)?.GetValue(target)?.ToString();
         }
     }
 }
